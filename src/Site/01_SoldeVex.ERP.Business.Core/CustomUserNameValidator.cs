@@ -7,7 +7,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Security;
 using System.Data;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.IdentityModel.Policy;
 using System.Security.Principal;
 

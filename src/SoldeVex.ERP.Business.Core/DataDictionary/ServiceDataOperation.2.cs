@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using SoldeVex.ERP.Business.ICore.DataDictionary;
 using SoldeVex.ERP.Data.Contract.Core;
 using SoldeVex.ERP.Data.Contract.Core.DataDictionary;
-using SoldeVex.ERP.Data.Access.DataDictionary;
 using SoldeVex.ERP.Business.Core.DataDictionary;
 using SoldeVex.ERP.Data.Access;
 using SoldeVex.Core.Utility;

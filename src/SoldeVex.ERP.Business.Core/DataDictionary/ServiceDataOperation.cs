@@ -1,39 +1,23 @@
 using System;
 using System.Transactions;
 using System.Collections.Generic;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
 
 using SoldeVex.ERP.Data.Access;
-using SoldeVex.Core.Security.AntiXss;
 using SoldeVex.Core.Security.Cryptography;
 using SoldeVex.ERP.Data.Contract.Core.DataDictionary;
 using SoldeVex.ERP.Business.ICore.DataDictionary;
-using SoldeVex.ERP.Data.Contract.Core.KBBusiness;
 using SoldeVex.Core.Utility;
 using SoldeVex.Core.Util;
-using SoldeVex.Core.DataType;
-using SoldeVex.Core.DataType.Models;
-using SoldeVex.Core.DataType.DataType;
 using System.Web.Mvc;
-using SoldeVex.ERP.Data.Contract.Core.Models;
-using SoldeVex.Core.Business.Enums;
 using SoldeVex.ERP.Data.Contract.Core;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using SoldeVex.ERP.Data.Access;
-using SoldeVex.Core.Security.AntiXss;
 using SoldeVex.Core.Security.Cryptography;
 
-using SoldeVex.ERP.Data.Contract.Core.KBBusiness;
 using SoldeVex.Core.Utility;
 using SoldeVex.Core.Util;
-using SoldeVex.Core.DataType;
-using SoldeVex.Core.DataType.Models;
-using SoldeVex.Core.DataType.DataType;
 using System.Web.Mvc;
-using SoldeVex.ERP.Data.Contract.Core.Models;
-using SoldeVex.Core.Business.Enums;
 using SoldeVex.ERP.Data.Contract.Core;
 using System.Data.SqlClient;
 
@@ -82,6 +66,50 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
         private DbAccess dbaccess;
         private DateTimeConverter dateTimeConverter;
+
+        /// <summary>
+        /// The period being saved (yyyyMMdd), set by HelperN1 and HelperUpdateTC for the predicates below.
+        /// </summary>
+        private int newPeriodStart;
+        private int newPeriodEnd;
+
+        private static int PeriodValue(Dictionary<string, object> row, string field)
+        {
+            return Convert.ToInt32(row[field]);
+        }
+
+        /// <summary>
+        /// startField when the row's period holds the new start; endField when the row starts after the new start
+        /// and not after the new end; else null.
+        /// </summary>
+        public string getSequence(Dictionary<string, object> row, string startField, string endField)
+        {
+            if (IsDataInperiodChanged(row, startField, endField, null))
+                return startField;
+            if (ismaxrange(row, startField, endField, null))
+                return endField;
+            return null;
+        }
+
+        public bool IsDataInperiodChanged(Dictionary<string, object> row, string startField, string endField, string sequenceField)
+        {
+            return PeriodValue(row, startField) <= newPeriodStart && PeriodValue(row, endField) >= newPeriodStart;
+        }
+
+        public bool ismaxrange(Dictionary<string, object> row, string startField, string endField, string sequenceField)
+        {
+            return PeriodValue(row, startField) > newPeriodStart && PeriodValue(row, startField) <= newPeriodEnd;
+        }
+
+        public bool ismindate(Dictionary<string, object> row, string startField, string endField, string sequenceField)
+        {
+            return PeriodValue(row, endField) < newPeriodStart;
+        }
+
+        public bool ismixdate(Dictionary<string, object> row, string startField, string endField, string sequenceField)
+        {
+            return PeriodValue(row, startField) > newPeriodEnd;
+        }
 
 
 

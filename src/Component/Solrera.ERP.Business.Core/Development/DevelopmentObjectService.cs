@@ -7,13 +7,9 @@ using SoldeVex.ERP.Business.Core.ServiceContract;
 using SoldeVex.ERP.Data.Access;
 using SoldeVex.ERP.Data.Contract.Core;
 using SoldeVex.ERP.Data.Contract.Core.DataDictionary;
-using SoldeVex.ERP.Utility;
-using SoldeVex.ERP.Utility.LDAP;
-using SoldeVex.Script.ServiceType.Csharp.Core.Utility;
 using System.ServiceModel;
 using SoldeVex.ERP.Business.Core.DataDictionary;
-using Microsoft.Practices.Unity;
-using SoldeVex.ERP.Business.Core.Script;
+using Unity;
 using SoldeVex.ERP.Data.Contract;
 
 namespace SoldeVex.ERP.Business.Core

@@ -8,7 +8,6 @@ using SoldeVex.ERP.Data.Access;
 using SoldeVex.ERP.Data.Contract.Core.DataDictionary;
 using SoldeVex.ERP.Business.ICore.DataDictionary;
 
-using SoldeVex.ERP.Business.Core.ChangeTrack;
 using SoldeVex.ERP.Business.ICore;
 namespace SoldeVex.ERP.Business.Core.DataDictionary
 {
@@ -55,7 +54,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                             new DBParameter() { ParameterName = "@package_name", DbType = DbType.String, Value = package_name },
                            new DBParameter() {ParameterName = "@status", DbType = DbType.String, Value = status.ToString()}};
                 DBParameter[] outputParameter = new DBParameter[] { };
-                var reader = dbaccess.ExecuteReader(parms, out outputParameter, false, sb.ToString(), out _errMsg);
+                var reader = dbaccess.ExecuteReader(parms, ref outputParameter, false, sb.ToString(), ref _errMsg);
                 using (reader)
                 {
                     sb.Clear();

@@ -20,7 +20,6 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
     using System.Data;
     using System.Dynamic;
     using SoldeVex.Core.Utility;
-    using SoldeVex.ERP.Data.Contract.Core.Common;
 
     public partial class ServiceDataOperation : Authentication, IDisposable, IServiceDataOperation, IMessageDictionary
 	{
@@ -43,6 +42,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
             var currentPeriodStart_value = data.SingleOrDefault(a => a.Key == Structure.period_start_date_field).Value;
             var currentPeriodEnd_value = data.SingleOrDefault(a => a.Key == Structure.period_end_date_field).Value;
+            newPeriodStart = Convert.ToInt32(currentPeriodStart_value);
+            newPeriodEnd = Convert.ToInt32(currentPeriodEnd_value);
 
             var allKeysAndData = data.SelectMany(d => StructurFields.Where(a => a.is_key == "Y"), (d, t) => new { d, t }).Where(a => a.d.Key == a.t.field_name).Select(a => a.d);
 

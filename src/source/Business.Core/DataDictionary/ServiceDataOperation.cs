@@ -5,7 +5,6 @@ using SoldeVex.ERP.Business.ICore.DataDictionary;
 using SoldeVex.ERP.Data.Access;
 using SoldeVex.ERP.Data.Contract.Core.DataDictionary;
 using System.Data;
-using SoldeVex.ERP.Data.Access.DataDictionary;
 using SoldeVex.Core.Utility;
 
 namespace SoldeVex.ERP.Business.Core.DataDictionary
@@ -30,6 +29,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             if (_ != "" && _ != null) _currentPeriodSequence = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_sequence_field).Key;
             var _currentPeriodStart_value = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_start_date_field).Value;
             var _currentPeriodEnd_value = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_end_date_field).Value;
+            newPeriodStart = Convert.ToInt32(_currentPeriodStart_value);
+            newPeriodEnd = Convert.ToInt32(_currentPeriodEnd_value);
 
             var _allKeysAndData = data.SelectMany(d => StructurFields.Where(a => a.is_key == "Y"), (d, t) => new { d, t }).Where(a => a.d.Key == a.t.field_name).Select(a => a.d);
             var _allData = data.SelectMany(d => StructurFields.Where(a => a.is_key != "Y"), (d, t) => new { d, t }).Where(a => a.d.Key == a.t.field_name).Select(a => a.d);
@@ -66,8 +67,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         DBParameter[] outParameters = new DBParameter[] { };
                         String outError = string.Empty;
                         string error = string.Empty;
-                        var queryStatements = BuildDeleteQuery(keytextdelete, out error).ToArray();
-                        dbaccess.ExecuteNonQuery(queryStatements, ref outParameters, true, error, out outError);
+                        var queryStatements = BuildDeleteQuery(keytextdelete, ref error).ToArray();
+                        dbaccess.ExecuteNonQuery(queryStatements, ref outParameters, true, error, ref outError);
                     }
                     //Case 3:
                     if (DataEndValue > CurrentEndValue)
@@ -155,8 +156,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         DBParameter[] outParameters = new DBParameter[] { };
                         String outError = string.Empty;
                         string error = string.Empty;
-                        var queryStatements = BuildDeleteQuery(keytextdelete, out error).ToArray();
-                        dbaccess.ExecuteNonQuery(queryStatements, ref outParameters, true, error, out outError);
+                        var queryStatements = BuildDeleteQuery(keytextdelete, ref error).ToArray();
+                        dbaccess.ExecuteNonQuery(queryStatements, ref outParameters, true, error, ref outError);
 
 
 

@@ -30,7 +30,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                 solreraResult.messages = new List<SolreraMessage>();
                 List<SolreraMessage> solreraMessages;
-                if (sequenceAction == SequenceAction.Auto ||
+                if (sequenceAction == SequenceAction.Default ||
                     sequenceAction == SequenceAction.Delete_Update_Create)
                 {
                     if (deletedKeys != null && deletedKeys.Count > 0)

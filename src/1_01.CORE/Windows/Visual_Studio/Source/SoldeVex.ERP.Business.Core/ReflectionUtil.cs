@@ -1,6 +1,6 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using SoldeVex.ERP.Data.Access;
-using SoldeVex.ERP.Data.Contract.Core.Data_Dictionary;
 using System;
 using System.Collections.Generic;
 using System.Data;

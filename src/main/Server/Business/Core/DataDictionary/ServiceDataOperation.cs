@@ -82,9 +82,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                              select new { d, f }).ToArray();
             DBParameter[] dkeys = dataKeys2.Select(e => new DBParameter()
             {
-                name = "@" + e.d.Key,
-                type = dttype.getSQLType(e.f.data_type),
-                value = e.d.Value
+                ParameterName = "@" + e.d.Key,
+                DbType = dttype.getSQLType(e.f.data_type),
+                Value = e.d.Value
 
             }).ToArray();
             DBParameter[] dadjus = new DBParameter[0];
@@ -128,9 +128,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                              select new { d, f }).ToArray();
             DBParameter[] dkeys = dataKeys2.Select(e => new DBParameter()
             {
-                name = "@" + e.d.Key,
-                type = dttype.getSQLType(e.f.data_type),
-                value = e.d.Value
+                ParameterName = "@" + e.d.Key,
+                DbType = dttype.getSQLType(e.f.data_type),
+                Value = e.d.Value
 
             }).ToArray();
             DBParameter[] dadjus = new DBParameter[0];
@@ -188,9 +188,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                              select new { d, f }).ToArray();
             DBParameter[] dkeys = dataKeys2.Select(e => new DBParameter()
             {
-                name = "@" + e.d.Key,
-                type = dttype.getSQLType(e.f.data_type),
-                value = e.d.Value
+                ParameterName = "@" + e.d.Key,
+                DbType = dttype.getSQLType(e.f.data_type),
+                Value = e.d.Value
 
             }).ToArray();
             DBParameter[] dadjus = new DBParameter[0];
