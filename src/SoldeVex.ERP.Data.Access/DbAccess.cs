@@ -78,19 +78,22 @@ namespace SoldeVex.ERP.Data.Access
             try
             {
                 con = own ? CreateConnection() : connection;
-                DbCommand command = con.CreateCommand();
-                command.CommandText = sql;
-                if (!own)
-                    command.Transaction = transaction;
-                foreach (DBParameter p in inParameters ?? new DBParameter[0])
+                T result;
+                using (DbCommand command = con.CreateCommand())
                 {
-                    DbParameter parameter = command.CreateParameter();
-                    parameter.ParameterName = p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName;
-                    parameter.DbType = p.DbType;
-                    parameter.Value = p.Value ?? DBNull.Value;
-                    command.Parameters.Add(parameter);
+                    command.CommandText = sql;
+                    if (!own)
+                        command.Transaction = transaction;
+                    foreach (DBParameter p in inParameters ?? new DBParameter[0])
+                    {
+                        DbParameter parameter = command.CreateParameter();
+                        parameter.ParameterName = p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName;
+                        parameter.DbType = p.DbType;
+                        parameter.Value = p.Value ?? DBNull.Value;
+                        command.Parameters.Add(parameter);
+                    }
+                    result = work(command);
                 }
-                T result = work(command);
                 if (own && !keepOpen)
                     con.Dispose();
                 return result;
