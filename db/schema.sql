@@ -303,13 +303,14 @@ CREATE TABLE [core_data_dict_domain] (
     PRIMARY KEY ([instance], [package_name], [domain_name], [status], [build_system], [build_custom])
 );
 
--- Sample table of the data-dictionary grid (LoadRecordGrid2)
+-- Sample table of the data-dictionary grid (LoadRecordGrid2); DITEM tells a row's period apart (period management)
 CREATE TABLE [try_emp_main] (
     [instance] NVARCHAR(10) NOT NULL,
     [empid] NVARCHAR(20) NOT NULL,
     [sequence] INT NOT NULL,
-    [start_date] INT NULL,
+    [start_date] INT NOT NULL,
     [end_date] INT NULL,
     [employee_name] NVARCHAR(200) NULL,
-    PRIMARY KEY ([instance], [empid], [sequence])
+    [DITEM] NVARCHAR(50) NULL,
+    PRIMARY KEY ([instance], [empid], [sequence], [start_date])
 );

@@ -31,7 +31,8 @@ namespace SoldeVex.Stubs.SqlServer
 
     /// <summary>
     /// A connection to the SQLite file of "Data Source" (a relative path is taken from the application's folder),
-    /// in WAL mode with a busy timeout so that one connection can read while another writes.
+    /// in WAL mode so that one connection can read while another writes. SQLite has one writer at a time: a write
+    /// from a second connection while a transaction is open waits two seconds at most, then fails.
     /// </summary>
     public sealed class StandInConnection : DbConnection
     {
@@ -47,7 +48,9 @@ namespace SoldeVex.Stubs.SqlServer
                 SqliteConnectionStringBuilder builder = new SqliteConnectionStringBuilder(value);
                 if (!Path.IsPathRooted(builder.DataSource))
                     builder.DataSource = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, builder.DataSource);
-                inner.ConnectionString = builder.ConnectionString;
+                builder.DefaultTimeout = 2;
+                // "Default": Mono.Data.Sqlite's Open leaves the journal mode alone (else it sets Delete at each open).
+                inner.ConnectionString = builder.ConnectionString + ";Journal Mode=Default";
             }
         }
 
@@ -64,8 +67,15 @@ namespace SoldeVex.Stubs.SqlServer
         public override void Open()
         {
             inner.Open();
-            using (SqliteCommand pragma = new SqliteCommand("PRAGMA busy_timeout=3000; PRAGMA journal_mode=WAL;", inner))
-                pragma.ExecuteNonQuery();
+            using (SqliteCommand pragma = new SqliteCommand("PRAGMA busy_timeout=2000; PRAGMA journal_mode;", inner))
+            {
+                // WAL stays set in the file; setting it again would wait for a writer.
+                if (!"wal".Equals(pragma.ExecuteScalar()))
+                {
+                    pragma.CommandText = "PRAGMA journal_mode=WAL;";
+                    pragma.ExecuteNonQuery();
+                }
+            }
         }
 
         public override void Close()

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SoldeVex.ERP.Data.Access;
 using Xunit;
 
@@ -36,6 +38,17 @@ namespace SoldeVex.ERP.Business.Core.Tests
             DBParameter[] output = new DBParameter[0];
             string error = string.Empty;
             new DbAccess().ExecuteNonQuery(parameters, ref output, false, sql, ref error);
+        }
+
+        /// <summary>
+        /// The rows of a query, each as its values joined by '|'.
+        /// </summary>
+        public static List<string> Rows(string sql)
+        {
+            DBParameter[] output = new DBParameter[0];
+            string error = string.Empty;
+            return new DbAccess().ExecuteToDictionary(new DBParameter[0], ref output, sql, ref error)
+                .Select(row => string.Join("|", row.Values)).ToList();
         }
 
         public static object Scalar(string sql, params DBParameter[] parameters)

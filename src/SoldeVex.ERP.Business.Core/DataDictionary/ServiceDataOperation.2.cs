@@ -41,7 +41,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
         public void Init(string userlogin, string folderPluginValidation, string instanceid, string packagename, string tablename,string status, string language)
         {
             dateTimeConverter = new DateTimeConverter();
-            folderPluginValidation = String.IsNullOrWhiteSpace(folderPluginValidation) ? AppDomain.CurrentDomain.BaseDirectory + "Plugins" : folderPluginValidation;             
+            folderPluginValidation = String.IsNullOrWhiteSpace(folderPluginValidation) ? AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar : folderPluginValidation;             
             InstanceID = instanceid;
             TableName = tablename;
             _Status = status;

@@ -144,7 +144,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             foreach (V_DataCollection col in keyOriginal)
             {
                 k++;
-                query.Append("[" + QuoteName(col.Key) + "] = @" + ParameterName(col.Key));
+                query.Append("[" + QuoteName(col.Key) + "] = @" + ParameterName(col.Key) + "_old");
                 if (k < keyOriginal.Count)
                 {
                     query.Append(" AND ");

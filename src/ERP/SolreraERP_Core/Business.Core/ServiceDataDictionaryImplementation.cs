@@ -34,7 +34,7 @@ namespace SoldeVex.ERP.Business.Core
 
         public void Init(string instanceid, string packagename, string tablename)
         {
-            string rootServiceDirectory = "E:\\SOLDEVEX\\SOLDEVEX_SVN\\SolreraERP2_V2_4\\ERP\\SoldeVex.ERP.Service.WCF\\PlugIns\\";
+            string rootServiceDirectory = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlugIns") + System.IO.Path.DirectorySeparatorChar;
             dataDicOperation.Init("admin", rootServiceDirectory, instanceid, packagename, tablename, status, language);
         }
 

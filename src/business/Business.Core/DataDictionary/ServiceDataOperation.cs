@@ -51,7 +51,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             
             var allDataInOraclDB = getDataAllInTable(allKeysAndData.ToList(), currentPeriodStart, currentPeriodEnd , min_period_sequence_field);
 
-            var dataCompareStart = allDataInOraclDB.Where(a => getSequence(a, currentPeriodStart, currentPeriodEnd) == currentPeriodStart && getSequence(a,currentPeriodStart, currentPeriodEnd) == currentPeriodEnd);
+            var dataCompareStart = allDataInOraclDB.Where(a => getSequence(a, currentPeriodStart, currentPeriodEnd) == currentPeriodStart);
 
             #region start
 

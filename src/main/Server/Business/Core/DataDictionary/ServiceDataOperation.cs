@@ -92,7 +92,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             string fn = string.Join(",", _allFields.Select(t => t.field_name));
             strSQL.Append("SELECT " + fn + " FROM [" + TableName + "]  ");
             strSQL.Append(" WITH (NOLOCK) WHERE ");
-            var data = dataKeys.Where(a => a.Key != "DITEM" && StructurFields.Any(f => f.field_name == a.Key));
+            var data = dataKeys.Where(a => a.Key != "DITEM" && a.Key != keyStart && a.Key != keyEnd && StructurFields.Any(f => f.field_name == a.Key));
             int i = 0;
             foreach (var t in data)
             {
@@ -138,7 +138,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             string fn = string.Join(",", _allFields.Select(t => t.field_name));
             strSQL.Append("SELECT " + fn + " FROM [" + TableName + "]  ");
             strSQL.Append(" WITH (NOLOCK) WHERE ");
-            var data = dataKeys.Where(a => a.Key != "DITEM" && StructurFields.Any(f => f.field_name == a.Key));
+            var data = dataKeys.Where(a => a.Key != "DITEM" && a.Key != keyStart && a.Key != keyEnd && StructurFields.Any(f => f.field_name == a.Key));
             var data1 = dataKeys.Where(a => a.Key == "DITEM");
             int i = 0;
             foreach (var t in data)
@@ -198,7 +198,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             string fn = string.Join(",", _allFields.Select(t => t.field_name));
             strSQL.Append("SELECT " + fn + " FROM [" + TableName + "]  ");
             strSQL.Append(" WITH (NOLOCK) WHERE ");
-            var data = dataKeys.Where(a => a.Key != "DITEM" && StructurFields.Any(f => f.field_name == a.Key));
+            var data = dataKeys.Where(a => a.Key != "DITEM" && a.Key != keyStart && a.Key != keyEnd && StructurFields.Any(f => f.field_name == a.Key));
             var data2 = dataKeys.Where(a => a.Key == "DITEM");
             int i = 0;
             foreach (var t in data)
