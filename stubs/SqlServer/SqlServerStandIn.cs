@@ -184,17 +184,29 @@ namespace SoldeVex.Stubs.SqlServer
         }
 
         /// <summary>
-        /// The rows, loaded, behind a DataTableReader (which throws on a read with no current row).
+        /// The rows, loaded as they come (no key merges rows; a repeated column name gets a number, as
+        /// DataTable.Load names it), behind a DataTableReader (which throws on a read with no current row).
         /// </summary>
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            DataSet data = new DataSet() { EnforceConstraints = false };
-            DataTable table = data.Tables.Add();
+            DataTable table = new DataTable();
             using (SqliteDataReader reader = Rewritten().ExecuteReader())
-                table.Load(reader);
+            {
+                for (int i = 0; i < reader.FieldCount; i++)
+                {
+                    string name = reader.GetName(i);
+                    table.Columns.Add(table.Columns.Contains(name) ? name + i : name, typeof(object));
+                }
+                object[] values = new object[reader.FieldCount];
+                while (reader.Read())
+                {
+                    reader.GetValues(values);
+                    table.Rows.Add(values);
+                }
+            }
             if ((behavior & CommandBehavior.CloseConnection) != 0)
                 connection.Close();
-            return data.CreateDataReader();
+            return table.CreateDataReader();
         }
 
         protected override void Dispose(bool disposing)

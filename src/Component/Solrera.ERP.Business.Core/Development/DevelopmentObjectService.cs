@@ -177,7 +177,11 @@ namespace SoldeVex.ERP.Business.Core
 		#region [ SaveChangeAll ]
         public void SaveChangeAll(ActionCRUDType ActionMode, V_TableAttributeDataContract meta, ParamType paramType, ref SolreraResult _validatorMessage)
         {
-            SaveChangeAll(ActionMode, meta, paramType, ref _validatorMessage);
+            servicedataOperation = new ServiceDataOperation();
+            servicedataOperation.Init("admin", string.Empty, meta.instance, meta.package_name, meta.table_name, "A", "en");
+            bool update = ActionMode == ActionCRUDType.Update;
+            _validatorMessage = servicedataOperation.SaveChange(ActionMode == ActionCRUDType.Create ? meta.rows : null, update ? meta.keys : null,
+                update ? meta.keys : null, update ? meta.rows : null, ActionMode == ActionCRUDType.Delete ? meta.rows : null, SequenceAction.Default, false);
         }
         #endregion
         #region [ GetDevObject ]
