@@ -127,9 +127,8 @@ namespace SoldeVex.ERP.Data.Access
 
         public IDataReader ExecuteReader(DBParameter[] inParameters, ref DBParameter[] outParameters, bool useTransaction, string sql, ref string error)
         {
-            bool own = !(useTransaction && transaction != null);
             return Execute(inParameters, useTransaction, sql, ref error,
-                c => c.ExecuteReader(own ? CommandBehavior.CloseConnection : CommandBehavior.Default), true);
+                c => c.ExecuteReader(c.Transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default), true);
         }
 
         public DataTable ExecuteToDataTable(DBParameter[] inParameters, ref DBParameter[] outParameters, bool useTransaction, string sql, ref string error)
