@@ -30,12 +30,22 @@ namespace SoldeVex.ERP.Business.Core.Tests
         }
 
         [Fact]
-        public void Evaluate_GivesTest1TheAdminRoleAndOthersTheUserRole()
+        public void Evaluate_GivesTheUserTheActiveApprovedRolesOfBaseSysUserRole()
         {
-            IPrincipal admin = Evaluate("test1");
-            Assert.True(admin.IsInRole("ADMIN"));
-            Assert.False(admin.IsInRole("USER"));
-            Assert.True(Evaluate("someone").IsInRole("USER"));
+            TestDatabase.Create();
+            TestDatabase.Exec("INSERT INTO base_cust_role VALUES ('ADMIN', '1'), ('USER', '1'), ('OLD', '0')");
+            TestDatabase.Exec("INSERT INTO base_sys_user_role VALUES ('ann', 'ADMIN', '0'), ('ann', 'OLD', '0'), ('bob', 'USER', '0'), ('bob', 'ADMIN', '1')");
+
+            IPrincipal ann = Evaluate("ann");
+            Assert.True(ann.IsInRole("ADMIN"));
+            Assert.False(ann.IsInRole("OLD"));
+            Assert.False(ann.IsInRole("USER"));
+            Assert.True(Evaluate("bob").IsInRole("USER"));
+            Assert.False(Evaluate("bob").IsInRole("ADMIN"));
+            Assert.False(Evaluate("test1").IsInRole("ADMIN"));
+
+            Assert.True(new CustomPrincipalIdentity { Identity = new GenericIdentity("ann") }.IsInRole("ADMIN"));
+            Assert.False(new CustomPrincipalIdentity { Identity = new GenericIdentity("test1") }.IsInRole("ADMIN"));
         }
 
         [Fact]

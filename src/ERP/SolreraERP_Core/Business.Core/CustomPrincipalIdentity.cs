@@ -14,7 +14,7 @@ namespace SoldeVex.ERP.Business.Core
 
         public bool IsInRole(string role)
         {
-            return true;
+            return new CustomPrincipal(identity).IsInRole(role);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Security.Principal;
+using SoldeVex.ERP.Data.Access;
 
 namespace SoldeVex.ERP.Business.Core
 {
@@ -47,14 +48,11 @@ namespace SoldeVex.ERP.Business.Core
 
         protected virtual void EnsureRoles()
         {
-            if (_identity.Name == "test1")
-            {
-                this._roles = new string[] { "ADMIN" };
-            }
-            else
-            {
-                this._roles = new string[] { "USER" };
-            }
+            DBParameter[] output = new DBParameter[0];
+            string error = string.Empty;
+            this._roles = new DbAccess().ExecuteToDictionary(new DBParameter[] { new DBParameter("@user_id", _identity.Name) }, ref output,
+                "SELECT ru.role_id FROM base_sys_user_role AS ru WITH(NOLOCK) INNER JOIN base_cust_role AS r WITH(NOLOCK) ON ru.role_id = r.role_id " +
+                "WHERE ru.user_id = @user_id AND r.active = '1' AND ru.approval = '0'", ref error).Select(row => row["role_id"].ToString()).ToArray();
         }
     }
 }
