@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using SoldeVex.ERP.Business.Core.DataDictionary;
 using SoldeVex.Core.Security.Cryptography;
 using SoldeVex.ERP.Data.Access;
 using SoldeVex.ERP.Data.Contract.Core;
@@ -136,6 +139,73 @@ namespace SoldeVex.ERP.Business.Core.Tests
             Assert.Empty(result.messages);
             Assert.Equal(new[] { "E1|20240101|99991231|ann (Create 00000)|" + new SolreraCryptography().Encrypt("secret") },
                 TestDatabase.Rows("SELECT empid, start_date, end_date, employee_name, DITEM FROM try_emp_main"));
+        }
+
+        [Fact]
+        public void Create_WantsTheRegexMatchedAndLetsNullOptionalValuesThroughEveryRule()
+        {
+            TestDictionary.Rule("empid", "val_regex = '^E[0-9]+$'");
+            TestDictionary.Rule("DITEM", "val_min_length = 3, val_max_length = 9, val_regex = '^[A-Z]+$'");
+            TestDictionary.Rule("employee_name", "val_table = 'base_param_application', val_field = 'param_name', val_filter = 'param_value = ''{0}'''");
+
+            Assert.Equal(new[] { "field 'empid' invalid regex expression " },
+                Texts(TestDictionary.Create(Rows.Row("instance", "00000", "empid", "X1", "sequence", 1, "start_date", 20240101))));
+
+            SolreraResult result = TestDictionary.Create(Rows.Row("instance", "00000", "empid", "E1", "sequence", 1, "start_date", 20240101,
+                "end_date", null, "employee_name", null, "DITEM", null));
+
+            Assert.Empty(result.messages);
+            Assert.Equal(new[] { "E1|20240101||" }, TestDatabase.Rows("SELECT empid, start_date, end_date, employee_name FROM try_emp_main"));
+        }
+
+        [Fact]
+        public void Create_LooksTheValueUpInTheValidationTableAsItIs()
+        {
+            TestDatabase.Exec("INSERT INTO base_param_application VALUES ('O''Brien', 'x')");
+            TestDictionary.Rule("employee_name", "val_table = 'base_param_application', val_field = 'param_value', val_filter = 'param_name = {0}'");
+
+            Assert.Empty(TestDictionary.Create(Rows.Row("instance", "00000", "empid", "E1", "sequence", 1, "start_date", 20240101, "employee_name", "O'Brien")).messages);
+            Assert.Equal(new[] { " Value 'Brien' not exist in validation table  base_param_application" },
+                Texts(TestDictionary.Create(Rows.Row("instance", "00000", "empid", "E2", "sequence", 1, "start_date", 20240101, "employee_name", "Brien"))));
+        }
+
+        [Fact]
+        public void ValidateRecords_StopsAtAnEmptyFirstRecordAndUpdateAtInvalidNewKeys()
+        {
+            TestDatabase.Exec("INSERT INTO try_emp_main (instance, empid, sequence, start_date, employee_name) VALUES ('00000', 'E1', 1, 20240101, 'Ann')");
+            ServiceDataOperation operation = new ServiceDataOperation();
+            operation.Init("admin", null, "00000", "TEST", "try_emp_main", "A", "en");
+
+            Assert.Single(operation.ValidateRecords(ServiceDataOperation.ActionType.Create, Rows.List(new List<V_DataCollection>())));
+
+            SolreraResult result = operation.Update(Rows.List(Rows.Row("instance", "00000", "empid", "E1", "sequence", 1)),
+                Rows.List(Rows.Row("DITEM", "Z")), Rows.List(Rows.Row("employee_name", "Bob")));
+
+            Assert.Equal(new[] { "New Key Not Exist" }, Texts(result));
+            Assert.Equal("1|20240101||Ann", Rows.Emp("E1"));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Abandon(DbAccess database)
+        {
+            new ServiceDataOperation(database);
+        }
+
+        [Fact]
+        public void ServiceDataOperation_LeavesTheTransactionOfASharedDbAccessToItsOwner()
+        {
+            DbAccess database = new DbAccess();
+            database.BeginTransaction();
+            DBParameter[] output = new DBParameter[0];
+            string error = string.Empty;
+            database.ExecuteNonQuery(new DBParameter[0], ref output, true, "INSERT INTO try_emp_main (instance, empid, sequence, start_date) VALUES ('00000', 'E1', 1, 20240101)", ref error);
+
+            Abandon(database);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            database.CommitTransaction();
+
+            Assert.Equal("1|20240101||", Rows.Emp("E1"));
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using SoldeVex.ERP.Data.Contract.Core;
 using SoldeVex.ERP.Data.Contract.Core.DataDictionary;
@@ -106,6 +108,34 @@ namespace SoldeVex.ERP.Business.Core.Tests
             SolreraMessage message = Assert.Single(result.messages);
             Assert.Equal("The employee row exists already", message.text);
             Assert.Equal("1|20240101|20241231|Ann", Rows.Emp("E1"));
+        }
+
+        [Fact]
+        public void InsertRecordGrid_RefusesADeleteWithoutTheWholeKey()
+        {
+            Create(Ann(1, "Ann"), Ann(2, "Ann B"));
+            service.Init("00000", "SoldeVex.ERP.Business.Core", "try_emp_main");
+
+            SolreraResult result = service.InsertRecordGrid(null, null, null, null, Rows.List(Rows.Row("instance", "00000", "empid", "E1")));
+
+            Assert.Equal("Key not Found", Assert.Single(result.messages).text);
+            Assert.Equal("1|20240101|20241231|Ann;2|20240101|20241231|Ann B", Rows.Emp("E1"));
+        }
+
+        [Fact]
+        public void InsertRecordGrid_ReportsADatabaseThatCannotBeOpened()
+        {
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "soldevex-test.db");
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            try
+            {
+                Assert.NotEmpty(Assert.Single(Create(Ann(1, "Ann")).messages).text);
+            }
+            finally
+            {
+                Directory.Delete(file);
+            }
         }
     }
 }

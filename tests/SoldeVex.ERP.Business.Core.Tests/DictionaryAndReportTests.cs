@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using SoldeVex.ERP.Business.Core.DataDictionary;
 using SoldeVex.ERP.Data.Contract.Core;
@@ -62,6 +63,17 @@ namespace SoldeVex.ERP.Business.Core.Tests
             Assert.Equal(2, domain.BuildSystem);
             Assert.Equal("0", domain.Val_min_value);
             Assert.Empty(new DomainDictionary("00000").GetDomain("P1", "AMOUNT", DomainDictionary.Status.M));
+        }
+
+        [Fact]
+        public void DictionaryReads_GiveNoStructureForAnUnknownTableAndRaiseDatabaseErrors()
+        {
+            Assert.Null(new StructureField("00000").GetStructure("P1", "none", "A"));
+
+            TestDatabase.Exec("DROP TABLE core_data_dict_domain");
+            TestDatabase.Exec("DROP TABLE core_data_dict_structure_field");
+            Assert.ThrowsAny<Exception>(() => new DomainDictionary("00000").GetDomain("P1", "AMOUNT", DomainDictionary.Status.A));
+            Assert.ThrowsAny<Exception>(() => new StructureField("00000").GetStructureFields("P1", "none", "A"));
         }
 
         [Fact]

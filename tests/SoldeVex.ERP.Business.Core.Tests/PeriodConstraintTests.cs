@@ -39,16 +39,19 @@ namespace SoldeVex.ERP.Business.Core.Tests
             Existing("SPLIT", "A", 1, 20240101, 20241231);
             Existing("COVER", "A", 2, 20240301, 20240331);
             Existing("GAP", "A", 2, 20230101, 20230630);
+            Existing("SAME", "A", 1, 20240101, 20241231);
 
             AssertSaved(TestDictionary.Create(Period("CUT", "B", 20240701, 20251231, "sequence", 0, "employee_name", "new")));
             AssertSaved(TestDictionary.Create(Period("SPLIT", "B", 20240401, 20240630, "sequence", 0, "employee_name", "new")));
             AssertSaved(TestDictionary.Create(Period("COVER", "B", 20240101, 20241231, "sequence", 0, "employee_name", "new")));
             AssertSaved(TestDictionary.Create(Period("GAP", "B", 20240101, 20241231, "sequence", 0, "employee_name", "new")));
+            AssertSaved(TestDictionary.Create(Period("SAME", "B", 20240101, 20240630, "sequence", 0, "employee_name", "new")));
 
             Assert.Equal("1|20240101|20240630|old;1|20240701|20251231|new", Rows.Emp("CUT"));
             Assert.Equal("1|20240101|20240331|old;1|20240401|20240630|new;1|20240701|20241231|old", Rows.Emp("SPLIT"));
             Assert.Equal("1|20240101|20241231|new", Rows.Emp("COVER"));
             Assert.Equal("2|20230101|20231231|old;1|20240101|20241231|new", Rows.Emp("GAP"));
+            Assert.Equal("1|20240101|20240630|new;1|20240701|20241231|old", Rows.Emp("SAME"));
         }
 
         [Fact]
@@ -90,6 +93,33 @@ namespace SoldeVex.ERP.Business.Core.Tests
                 Rows.List(Rows.Row("employee_name", "moved")), null));
 
             Assert.Equal("1|20230101|20230630|old;2|20230701|20241231|moved", Rows.Emp("E1"));
+        }
+
+        [Fact]
+        public void N1Update_MovesTheNeighbourThatStartsWithTheNewPeriodPastItsEnd()
+        {
+            TestDictionary.Create("N1", null, "instance,empid,start_date,end_date,DITEM");
+            Existing("E1", "B", 1, 20240101, 20240630);
+            Existing("E1", "C", 2, 20240701, 20241231);
+
+            AssertSaved(TestDictionary.Service().InsertRecordGrid(null,
+                Rows.List(Period("E1", "B", 20240101, 20240630)),
+                Rows.List(Rows.Row("start_date", 20240701, "end_date", 20240930)),
+                Rows.List(Rows.Row("employee_name", "moved")), null));
+
+            Assert.Equal("1|20240701|20240930|moved;2|20241001|20241231|old", Rows.Emp("E1"));
+        }
+
+        [Fact]
+        public void N1Create_FailsWhenTheRestOfASplitPeriodCannotBeStored()
+        {
+            TestDictionary.Create("N1", "sequence", "instance,empid,start_date,end_date,DITEM");
+            Existing("E1", "A", 1, 20240101, 20241231);
+            Existing("E1", "C", 1, 20240701, 20240701);
+
+            Assert.NotEmpty(TestDictionary.Create(Period("E1", "B", 20240401, 20240630, "sequence", 0, "employee_name", "new")).messages);
+
+            Assert.Equal("1|20240101|20241231|old;1|20240701|20240701|old", Rows.Emp("E1"));
         }
     }
 }

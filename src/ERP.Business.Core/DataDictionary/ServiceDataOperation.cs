@@ -198,7 +198,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 string mtype = string.Empty;
                 string mtext = string.Empty;
                 string mmsgClass = string.Empty;
-                if (m2.Count == 0)
+                if (m.Count == 0 && m2.Count == 0)
                 {
                     int idx = 0;
 

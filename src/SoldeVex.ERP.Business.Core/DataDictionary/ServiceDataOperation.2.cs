@@ -36,6 +36,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             :base(_dbaccess)
         {
             dbaccess = _dbaccess;
+            GC.SuppressFinalize(this);
         }
    
         public void Init(string userlogin, string folderPluginValidation, string instanceid, string packagename, string tablename,string status, string language)
@@ -110,7 +111,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                 var missing = keyFields.Where(x => !matchPKFields.Contains(x));
 
-                if (matchPKFields == null || matchPKFields.Count() == 0)
+                if (missing.Count() > 0)
                 {
                     r.Add(new SolreraMessage() { type = "E", package = PackageName, sequence = 2, text = "Key not Found" });
                 }
@@ -147,6 +148,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 frontMessage = "S";
                 r.Add(new MessageDictionary(UserLogin, PackageName, Id, Langguage, 1)
                          .GetMessage(ref Type, ref frontMessage, ref abstractMessage));
+                return r;
             }
 
             var columns = data[0];
@@ -387,7 +389,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                         if (field.val_min_length > 0)
                         {
-                            if (field.val_min_length > ((object)dc.Value).ToString().Length)
+                            if (field.val_min_length > ((object)dc.Value)?.ToString().Length)
                             {
                                 r.Add(new SolreraMessage() { type = "E", package = PackageName, sequence = sequence, text = "field '" + dc.Key + "' minimum length " + field.val_min_length });
                         }
@@ -395,7 +397,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                         if (field.val_max_length > 0)
                         {
-                            if (((object)dc.Value).ToString().Length > field.val_max_length)
+                            if (((object)dc.Value)?.ToString().Length > field.val_max_length)
                             {
                                 r.Add(new SolreraMessage() { type = "E", package = PackageName, sequence = sequence, text = "field '" + dc.Key + "' max length " + field.val_max_length });
                         }
@@ -406,7 +408,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         {
                             if (field.data_type != "string" && field.data_type != "email" && field.data_type != "alphanumeric")
                             {
-                                if (((object)dc.Value).GetType().Name.ToLower() == "datetime")    
+                                if (((object)dc.Value)?.GetType().Name.ToLower() == "datetime")    
                                 {
                                 }
                                 else
@@ -439,7 +441,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                                 
                             }                            
                         }
-                        else
+                        else if (dc.Value != null)
                         {
                             var val_table = field.val_table;
                             var val_field = field.val_field;
@@ -456,10 +458,10 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         #endregion
                         
                                                                                 
-                        if (field.val_regex != null)
+                        if (field.val_regex != null && dc.Value != null)
                         {
                             Regex rx1 = new Regex(field.val_regex);
-                            if(rx1.IsMatch(dc.Value.ToString()))
+                            if(!rx1.IsMatch(dc.Value.ToString()))
                             {
                                 r.Add(new SolreraMessage() { type = "E", package = PackageName, sequence = sequence, text = "field '" + dc.Key + "' invalid regex expression "  });
                             }

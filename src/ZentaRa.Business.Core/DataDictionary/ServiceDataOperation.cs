@@ -89,6 +89,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             {
 
                 solreraMessage.text = e.Message;
+                throw;
 
             }
 

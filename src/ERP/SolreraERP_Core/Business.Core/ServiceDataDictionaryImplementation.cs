@@ -12,7 +12,7 @@ using System.Data;
 
 namespace SoldeVex.ERP.Business.Core
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single)]
     public class ServiceDataDictionaryImplementation : IServiceDataDictionary
     {
         DataDictionary.ServiceDataOperation dataDicOperation;
@@ -60,6 +60,7 @@ namespace SoldeVex.ERP.Business.Core
             catch (Exception exc)
             {
                 msg = exc.Message;
+                result.messages = new List<SolreraMessage>() { new SolreraMessage() { type = "E", text = msg } };
                 dbaccess.RollBackTransaction();
             }
             finally

@@ -99,6 +99,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             catch (Exception rEx)
             {
                 errMsg = rEx.Message;
+                throw;
             }
             return lstDomain;
         }

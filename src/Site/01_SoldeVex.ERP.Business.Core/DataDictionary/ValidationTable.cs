@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using SoldeVex.ERP.Data;
 using SoldeVex.ERP.Data.Access;
 using System.Dynamic;
@@ -13,6 +14,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
         public System.Text.StringBuilder Query;
 
         DbAccess dbaccess;
+        DBParameter[] parameters;
 
         public ValidationTable(string tableName, string field,string filter, string[] _params)
         {
@@ -21,8 +23,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             Query.Append(" FROM ");
             Query.Append(tableName);
             Query.Append(" WHERE ");
-            string[] safeParams = _params == null ? null : _params.Select(p => p == null ? null : p.Replace("'", "''")).ToArray();
-            string filterString = string.Format(filter, safeParams);
+            parameters = _params == null ? new DBParameter[0] : _params.Select((p, i) => new DBParameter("@p" + i, p)).ToArray();
+            string filterString = string.Format(Regex.Replace(filter, @"'(\{\d+\})'", "$1"), parameters.Select(p => (object)p.ParameterName).ToArray());
             Query.Append(filterString);   
         }
 
@@ -36,10 +38,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             string errQuery = string.Empty;
             object result = null;
 
-            DBParameter[] inputQuery = new DBParameter[] 
-            {
-                
-            };
+            DBParameter[] inputQuery = parameters;
 
             DBParameter[] param = new DBParameter[]
             {

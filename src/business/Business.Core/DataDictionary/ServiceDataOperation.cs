@@ -93,9 +93,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         string tcItem_start_plus_1 = dateTimeConverter.DateTimeToSAPDate(tmp_end.AddDays(1)).ToString(); // 20140201+1
                         string tcItem_end = non_existing_item_end; // 20140201-i
 
-                        this.UpdateDataTC(allKeysAndData.ToList(), item, currentPeriodStart, currentPeriodEnd, tcItem_end_equals_inserted_item_start, tcItem_start_minus_1 , allExceptKeysAndData.ToList()); 
-
-                        this.AddDataTC(allKeysAndData.ToList(), item, currentPeriodStart, currentPeriodEnd, tcItem_start_plus_1, tcItem_end);
+                        this.UpdateDataTC(allKeysAndData.ToList(), item, currentPeriodStart, currentPeriodEnd, tcItem_start_plus_1, tcItem_end, allExceptKeysAndData.ToList());
                     }
                 }
                 // jeśli data początkowa wprowadzenia jest mniejsza od wprowadzonej daty początkowej z tabeli to sprawdzamy wprowadzoną datę końcową                // jeżeli data końcowa wprowadzenia jest mniejsza/równa to aktualizujemy 

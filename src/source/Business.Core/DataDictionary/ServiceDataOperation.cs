@@ -81,11 +81,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         var CurrentEndDateTime_ = dateTimeConverter.DateTimeToSAPDate(CurrentEndDateTime.AddDays(1)).ToString();
 
                         var _tempDataEndValue_value = DataEndValue_value;
-                        //Let the existing period end one day before the current start.
-                        UpdateDataTC(_allKeysAndData.ToList(), _item, _currentPeriodStart, _currentPeriodEnd, DataStartValue_value, CurrentStartDateTime_, _allData.ToList());
-
-                        //Add new row with the remaining diference;
-                        AddDataTC(_allKeysAndData.ToList(), _item, _currentPeriodStart, _currentPeriodEnd, CurrentEndDateTime_, _tempDataEndValue_value);
+                        //Let the existing period start one day after the current end.
+                        UpdateDataTC(_allKeysAndData.ToList(), _item, _currentPeriodStart, _currentPeriodEnd, CurrentEndDateTime_, _tempDataEndValue_value, _allData.ToList());
 
                     }
                 }

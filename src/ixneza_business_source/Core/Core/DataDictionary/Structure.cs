@@ -78,8 +78,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             catch (Exception exc)
             {
                 sqlerror = exc.Message;
+                throw;
             }
-            return items[0];
+            return items.FirstOrDefault();
         }
 
         public virtual List<V_StructureField> GetStructureFields(string package_name, string table_name,string status)
@@ -163,6 +164,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             catch (Exception exc)
             {
                 sqlerror = exc.Message;
+                throw;
             }
             return items;
         }
