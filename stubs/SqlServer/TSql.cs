@@ -1,4 +1,5 @@
 // Part of the SQL Server stand-in: rewrites the T-SQL that the project sends into SQLite's dialect.
+using System;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -7,6 +8,7 @@ namespace SoldeVex.Stubs.SqlServer
     public static class TSql
     {
         private static readonly Regex NoLock = new Regex(@"\bWITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase);
+        private static readonly Regex TargetNoLock = new Regex(@"^\s*(DELETE\s+FROM|UPDATE|INSERT\s+INTO)\s+\S+\s*WITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase);
         private static readonly Regex Dbo = new Regex(@"(\[dbo\]|\bdbo)\.", RegexOptions.IgnoreCase);
         private static readonly Regex IsNull = new Regex(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex ConvertInt = new Regex(@"\bCONVERT\s*\(\s*int\s*,\s*([^()]*)\)", RegexOptions.IgnoreCase);
@@ -14,10 +16,13 @@ namespace SoldeVex.Stubs.SqlServer
 
         /// <summary>
         /// Drops WITH (NOLOCK) and dbo., turns ISNULL into IFNULL, CONVERT(int, x) into CAST(x AS int), and
-        /// TOP n / TOP (n) into LIMIT n at the end of that SELECT.
+        /// TOP n / TOP (n) into LIMIT n at the end of that SELECT. Refuses NOLOCK on the target of a DELETE, UPDATE or
+        /// INSERT, as SQL Server does.
         /// </summary>
         public static string Rewrite(string sql)
         {
+            if (TargetNoLock.IsMatch(sql))
+                throw new InvalidOperationException("The NOLOCK and READUNCOMMITTED lock hints are not allowed for target tables of INSERT, UPDATE, DELETE or MERGE statements.");
             sql = NoLock.Replace(sql, "");
             sql = Dbo.Replace(sql, "");
             sql = IsNull.Replace(sql, "IFNULL(");

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.ServiceModel;
 using System.Text;
 using SoldeVex.ERP.Data.Access;
 using SoldeVex.ERP.Data.Contract.Core;
@@ -44,7 +45,7 @@ namespace SoldeVex.ERP.Business.Core.Tests
                 TestDatabase.Rows("SELECT version, version_build, active, code_dev, code_prod FROM engine_object_versioning ORDER BY version_build"));
             Assert.Equal(new[] { "1.0.0.1|1|v1|v1" }, TestDatabase.Rows("SELECT version, active, code_dev, code_prod FROM dev_object"));
 
-            Save("store.Emp", "store", 1, Object("1", "v1"), ActionType.delete);
+            Save("store.Emp", "store", 1, Object("true", "v1"), ActionType.delete);
             Assert.Equal(new[] { "1.0.0.0" }, TestDatabase.Rows("SELECT version FROM engine_object_versioning"));
             Assert.Empty(TestDatabase.Rows("SELECT * FROM dev_object"));
         }
@@ -130,6 +131,10 @@ namespace SoldeVex.ERP.Business.Core.Tests
 
             Assert.Equal(new[] { "store.Emp|a", "store.Pay|b" }, TestDatabase.Rows("SELECT name, code_dev FROM dev_object WHERE instance = '00100' ORDER BY name"));
             Assert.Equal(2L, TestDatabase.Scalar("SELECT COUNT(*) FROM dev_object WHERE instance = '00000'"));
+
+            Save("store.Tax", "store", 0, Object("true", "c"));
+            Assert.Throws<FaultException>(() => service.MassCopy("00000", "00100"));
+            Assert.Equal(2L, TestDatabase.Scalar("SELECT COUNT(*) FROM dev_object WHERE instance = '00100'"));
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace SoldeVex.ERP.Business.Core.Tests
         }
 
         [Fact]
-        public void GetReportData_OfAnUnknownReportFails()
+        public void GetReportData_OfAnUnknownReportOrAnUnreadableCatalogFails()
         {
             string title = null, file = null, program = null;
             List<string> names = new List<string>();
@@ -45,6 +45,12 @@ namespace SoldeVex.ERP.Business.Core.Tests
 
             Assert.False(result.success);
             Assert.Equal("Report ID: X9, does not exist.", result.message.text);
+
+            TestDatabase.Exec("DROP TABLE base_cust_report_catalog");
+            result = new SolreraResult();
+            new ReportGeneral().GetReportData("X9", ref title, ref file, ref program, ref names, ref result);
+            Assert.False(result.success);
+            Assert.Contains("base_cust_report_catalog", result.message.text);
         }
 
         [Fact]

@@ -1,3 +1,7 @@
+using System;
+using System.CodeDom.Compiler;
+using System.IO;
+using Microsoft.CSharp;
 using System.Web.Mvc;
 using SoldeVex.ERP.Data.Access;
 using Unity;
@@ -84,6 +88,24 @@ namespace SoldeVex.ERP.Business.Core.Tests
 
             Assert.IsType<ExtensionController>(container.Resolve<IController>("Ext"));
             Assert.False(container.IsRegistered<IController>("Hidden"));
+        }
+
+        [Fact]
+        public void LoadExtensionLibraryAssembly_GoesOnPastALibraryThatFailsToLoad()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExtensionLibrariesTest");
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            Directory.CreateDirectory(folder);
+            // The folder lists in its own (hashed) order; here BrokenLibrary.dll comes before WorkingLibrary.dll.
+            File.WriteAllText(Path.Combine(folder, "BrokenLibrary.dll"), "not a library");
+            CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters { OutputAssembly = Path.Combine(folder, "WorkingLibrary.dll") }, "public class WorkingLibrary { }");
+            Assert.Empty(compiled.Errors);
+
+            ReflectionUtil.Instance.LoadExtensionLibraryAssembly(folder);
+
+            Assert.Contains(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == "WorkingLibrary");
         }
     }
 }

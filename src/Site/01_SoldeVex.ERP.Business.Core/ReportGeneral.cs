@@ -112,6 +112,9 @@ namespace SoldeVex.ERP.Business.Core
             {
                 err = E.Message;
                 Log.Error(E.Message);
+                result.success = false;
+                result.message.text = E.Message;
+                return;
             }
 
 

@@ -14,7 +14,7 @@ using SoldeVex.ERP.Data.Contract;
 
 namespace SoldeVex.ERP.Business.Core
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single)]
     public class DevelopmentObjectService : Authentication, IDevelopmentObject
     {
         
@@ -1231,7 +1231,7 @@ namespace SoldeVex.ERP.Business.Core
                 else if (action == ActionType.delete)
                 {
                     DeleteObjectVersioning(instance, name, type, version_major, version_minor, version_revision, version_build);
-                    if (devt.active.CompareTo("1") == 0)
+                    if (devt.active == "1" || devt.active == "true")
                     {
                         DeleteObjectRelease(instance, name, type);
                     }
@@ -2090,7 +2090,7 @@ namespace SoldeVex.ERP.Business.Core
         private void DeleteObjectVersioning(string instance, string name, string type,
                                     int version_major, int version_minor, int version_revision, int version_build)
         {
-            string sql = "DELETE FROM engine_object_versioning WITH(NOLOCK) WHERE instance=@instance" +
+            string sql = "DELETE FROM engine_object_versioning WHERE instance=@instance" +
                         " AND name=@name"
             + "  AND type=@type"
             + "  AND version_major=@version_major"
@@ -2269,6 +2269,8 @@ namespace SoldeVex.ERP.Business.Core
             }
 
             SoldeVex.ERP.Data.Contract.Core.SolreraResult _validatorMessage = servicedataOperation.SaveChange(listdata, null, null, null, null, SequenceAction.Create_Update_Delete, false);
+            if (_validatorMessage.messages.Count > 0)
+                throw new FaultException(string.Join("; ", _validatorMessage.messages.Select(m => m.text)));
 
         }
 

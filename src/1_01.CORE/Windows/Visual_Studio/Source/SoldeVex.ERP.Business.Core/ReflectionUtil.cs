@@ -211,8 +211,15 @@ namespace SoldeVex.ERP.Business.Core
                     {
                         String assemblyFullName = Path.Combine(path, file.FullName);
                         Log.Info(string.Format("Load Assembly file: {0}.", assemblyFullName));
-                        Assembly loadedAssembly = Assembly.LoadFrom(assemblyFullName);
-                        AppDomain.CurrentDomain.Load(loadedAssembly.GetName());
+                        try
+                        {
+                            Assembly loadedAssembly = Assembly.LoadFrom(assemblyFullName);
+                            AppDomain.CurrentDomain.Load(loadedAssembly.GetName());
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Error(e.Message, e);
+                        }
                     }
                 }
             }
