@@ -40,18 +40,21 @@ namespace SoldeVex.ERP.Business.Core.Tests
             Existing("COVER", "A", 2, 20240301, 20240331);
             Existing("GAP", "A", 2, 20230101, 20230630);
             Existing("SAME", "A", 1, 20240101, 20241231);
+            Existing("LASTDAY", "A", 1, 20240701, 20240701);
 
             AssertSaved(TestDictionary.Create(Period("CUT", "B", 20240701, 20251231, "sequence", 0, "employee_name", "new")));
             AssertSaved(TestDictionary.Create(Period("SPLIT", "B", 20240401, 20240630, "sequence", 0, "employee_name", "new")));
             AssertSaved(TestDictionary.Create(Period("COVER", "B", 20240101, 20241231, "sequence", 0, "employee_name", "new")));
             AssertSaved(TestDictionary.Create(Period("GAP", "B", 20240101, 20241231, "sequence", 0, "employee_name", "new")));
             AssertSaved(TestDictionary.Create(Period("SAME", "B", 20240101, 20240630, "sequence", 0, "employee_name", "new")));
+            AssertSaved(TestDictionary.Create(Period("LASTDAY", "B", 20240101, 20240701, "sequence", 0, "employee_name", "new")));
 
             Assert.Equal("1|20240101|20240630|old;1|20240701|20251231|new", Rows.Emp("CUT"));
             Assert.Equal("1|20240101|20240331|old;1|20240401|20240630|new;1|20240701|20241231|old", Rows.Emp("SPLIT"));
             Assert.Equal("1|20240101|20241231|new", Rows.Emp("COVER"));
             Assert.Equal("2|20230101|20231231|old;1|20240101|20241231|new", Rows.Emp("GAP"));
             Assert.Equal("1|20240101|20240630|new;1|20240701|20241231|old", Rows.Emp("SAME"));
+            Assert.Equal("1|20240101|20240701|new", Rows.Emp("LASTDAY"));
         }
 
         [Fact]
@@ -96,7 +99,7 @@ namespace SoldeVex.ERP.Business.Core.Tests
         }
 
         [Fact]
-        public void N1Update_MovesTheNeighbourThatStartsWithTheNewPeriodPastItsEnd()
+        public void N1Update_MovesOrDeletesTheNeighboursThatTheNewPeriodCovers()
         {
             TestDictionary.Create("N1", null, "instance,empid,start_date,end_date,DITEM");
             Existing("E1", "B", 1, 20240101, 20240630);
@@ -108,6 +111,14 @@ namespace SoldeVex.ERP.Business.Core.Tests
                 Rows.List(Rows.Row("employee_name", "moved")), null));
 
             Assert.Equal("1|20240701|20240930|moved;2|20241001|20241231|old", Rows.Emp("E1"));
+
+            Existing("E2", "B", 1, 20240101, 20240630);
+            Existing("E2", "C", 2, 20240701, 20240701);
+            AssertSaved(TestDictionary.Service().InsertRecordGrid(null,
+                Rows.List(Period("E2", "B", 20240101, 20240630)),
+                Rows.List(Rows.Row("start_date", 20240101, "end_date", 20240701)),
+                Rows.List(Rows.Row("employee_name", "moved")), null));
+            Assert.Equal("1|20240101|20240701|moved", Rows.Emp("E2"));
         }
 
         [Fact]

@@ -137,7 +137,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 int item_end = Convert.ToInt32(item[currentPeriodEnd]);
 
                 // jeżeli data końcowa wprowadzona  i w tabeli są sobie równe, to update
-                if (item_start == end)             
+                if (item_start == end && item_end > end)
                 {
                     string tcItem_end_plus_1 = dateTimeConverter.DateTimeToSAPDate(tmp_end.AddDays(1)).ToString(); // 20140201+1
                     string tcItem_end_equals_inserted_item_end = item[currentPeriodEnd].ToString(); // 20140201-i
@@ -147,7 +147,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                 // jeżeli data końcowa z wprowadzenia wykracza poza datę końcową w tabeli
 
-                else if (item_start < end)       
+                else if (item_start <= end)
                 {
                     // jeżeli wprowadzona data końcowa jest mniejsza od tej w tabeli
                     if (item_end <= end)  // update + delete 

@@ -130,7 +130,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 var DataStartValue = Convert.ToInt32(_item[_currentPeriodStart]);
                 var DataEndValue = Convert.ToInt32(_item[_currentPeriodEnd]);
 
-                if (DataStartValue == CurrentEndValue)
+                if (DataStartValue == CurrentEndValue && DataEndValue > CurrentEndValue)
                 {
                     var CurrentEndDateTime_ = dateTimeConverter.DateTimeToSAPDate(CurrentEndDateTime.AddDays(1)).ToString();
                     var _ItemDataEndValue = _item[_currentPeriodEnd].ToString();
@@ -138,7 +138,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
 
                 }
-                if (DataStartValue < CurrentEndValue)
+                else if (DataStartValue <= CurrentEndValue)
                 {
                     //Case 2:
                     if (DataEndValue <= CurrentEndValue)
