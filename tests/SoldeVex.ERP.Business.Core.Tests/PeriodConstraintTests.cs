@@ -26,6 +26,12 @@ namespace SoldeVex.ERP.Business.Core.Tests
             return row;
         }
 
+        private static SolreraResult MovePeriod(string empid, string item, int start, int end, int newStart, int newEnd)
+        {
+            return TestDictionary.Service().InsertRecordGrid(null, Rows.List(Period(empid, item, start, end)),
+                Rows.List(Rows.Row("start_date", newStart, "end_date", newEnd)), Rows.List(Rows.Row("employee_name", "moved")), null);
+        }
+
         private static void AssertSaved(SolreraResult result)
         {
             Assert.Empty(result.messages);
@@ -84,41 +90,23 @@ namespace SoldeVex.ERP.Business.Core.Tests
         }
 
         [Fact]
-        public void N1Update_CutsTheNeighbourThatTheNewPeriodOverlaps()
+        public void N1Update_CutsMovesOrDeletesTheNeighboursThatTheNewPeriodOverlaps()
         {
             TestDictionary.Create("N1", null, "instance,empid,start_date,end_date,DITEM");
-            Existing("E1", "A", 1, 20230101, 20231231);
-            Existing("E1", "B", 2, 20240101, 20241231);
+            Existing("CUT", "A", 1, 20230101, 20231231);
+            Existing("CUT", "B", 2, 20240101, 20241231);
+            Existing("MOVE", "B", 1, 20240101, 20240630);
+            Existing("MOVE", "C", 2, 20240701, 20241231);
+            Existing("LASTDAY", "B", 1, 20240101, 20240630);
+            Existing("LASTDAY", "C", 2, 20240701, 20240701);
 
-            AssertSaved(TestDictionary.Service().InsertRecordGrid(null,
-                Rows.List(Period("E1", "B", 20240101, 20241231)),
-                Rows.List(Rows.Row("start_date", 20230701, "end_date", 20241231)),
-                Rows.List(Rows.Row("employee_name", "moved")), null));
+            AssertSaved(MovePeriod("CUT", "B", 20240101, 20241231, 20230701, 20241231));
+            AssertSaved(MovePeriod("MOVE", "B", 20240101, 20240630, 20240701, 20240930));
+            AssertSaved(MovePeriod("LASTDAY", "B", 20240101, 20240630, 20240101, 20240701));
 
-            Assert.Equal("1|20230101|20230630|old;2|20230701|20241231|moved", Rows.Emp("E1"));
-        }
-
-        [Fact]
-        public void N1Update_MovesOrDeletesTheNeighboursThatTheNewPeriodCovers()
-        {
-            TestDictionary.Create("N1", null, "instance,empid,start_date,end_date,DITEM");
-            Existing("E1", "B", 1, 20240101, 20240630);
-            Existing("E1", "C", 2, 20240701, 20241231);
-
-            AssertSaved(TestDictionary.Service().InsertRecordGrid(null,
-                Rows.List(Period("E1", "B", 20240101, 20240630)),
-                Rows.List(Rows.Row("start_date", 20240701, "end_date", 20240930)),
-                Rows.List(Rows.Row("employee_name", "moved")), null));
-
-            Assert.Equal("1|20240701|20240930|moved;2|20241001|20241231|old", Rows.Emp("E1"));
-
-            Existing("E2", "B", 1, 20240101, 20240630);
-            Existing("E2", "C", 2, 20240701, 20240701);
-            AssertSaved(TestDictionary.Service().InsertRecordGrid(null,
-                Rows.List(Period("E2", "B", 20240101, 20240630)),
-                Rows.List(Rows.Row("start_date", 20240101, "end_date", 20240701)),
-                Rows.List(Rows.Row("employee_name", "moved")), null));
-            Assert.Equal("1|20240101|20240701|moved", Rows.Emp("E2"));
+            Assert.Equal("1|20230101|20230630|old;2|20230701|20241231|moved", Rows.Emp("CUT"));
+            Assert.Equal("1|20240701|20240930|moved;2|20241001|20241231|old", Rows.Emp("MOVE"));
+            Assert.Equal("1|20240101|20240701|moved", Rows.Emp("LASTDAY"));
         }
 
         [Fact]
