@@ -88,8 +88,6 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     else if(item_end > end) // jeżeli wprowadzona data jest od 20140101-20140201 natomiast w tabelce jest 20140101-20140101
                     {
                         string non_existing_item_end = item[currentPeriodEnd].ToString();
-                        string tcItem_start_minus_1 = dateTimeConverter.DateTimeToSAPDate(tmp_start.AddDays(-1)).ToString(); // 20140101-1
-                        string tcItem_end_equals_inserted_item_start = item[currentPeriodStart].ToString(); // 20140101-i
                         string tcItem_start_plus_1 = dateTimeConverter.DateTimeToSAPDate(tmp_end.AddDays(1)).ToString(); // 20140201+1
                         string tcItem_end = non_existing_item_end; // 20140201-i
 

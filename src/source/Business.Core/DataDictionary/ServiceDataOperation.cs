@@ -75,9 +75,6 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     {
                         var DataEndValue_value = _item[_currentPeriodEnd].ToString();
 
-                        var CurrentStartDateTime_ = dateTimeConverter.DateTimeToSAPDate(CurrentStartDateTime.AddDays(-1)).ToString();
-                        var DataStartValue_value = _item[_currentPeriodStart].ToString();
-
                         var CurrentEndDateTime_ = dateTimeConverter.DateTimeToSAPDate(CurrentEndDateTime.AddDays(1)).ToString();
 
                         var _tempDataEndValue_value = DataEndValue_value;
