@@ -3,7 +3,7 @@
 # file is missing, and runs the IIS stand-in (stubs/IisHost) on the site. Stop it with Ctrl+C.
 set -euo pipefail
 cd "$(dirname "$0")"
-site=src/SERVICE/ININ_Service_SHARE_EXT_IWCODE_IJSR_HOTEL_SANS_OPERA/SoldeVex.ERP.Service.WCF
+site=src/SoldeVex.ERP.Service.WCF
 dotnet build SoldeVex.ERP.sln -v q -nologo
 cp stubs/IisHost/bin/Debug/net48/IisHost.exe "$site/bin/"
 mkdir -p "$site/App_Data" "$site/ExtensionLibraries"
