@@ -135,7 +135,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                             string MySqString = string.Empty;
 
-                            var dbparamIn = BuildInsertQuery((record), ref MySqString).ToArray();
+                            var dbparamIn = BuildInsertQuery(record, ref MySqString).ToArray();
                             DBParameter[] dbParamOut = new DBParameter[] { };
                             dbaccess.ExecuteNonQuery(dbparamIn, ref dbParamOut, true, MySqString, ref strMessage);
 

@@ -47,16 +47,16 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                             .Where(a => a.x.Key == a.f.Key)
                             .Select(a => new V_DataCollection() { Key = a.x.Key, Value = a.x.Value }).ToList();
 
-            string _errMsg = string.Empty;
+            string query = string.Empty;
 
-            DBParameter[] dbParameters = BuildUpdateQuery(existingData, updateData.ToList(), updatedKeys, ref _errMsg).ToArray();
+            DBParameter[] dbParameters = BuildUpdateQuery(existingData, updateData.ToList(), updatedKeys, ref query).ToArray();
             DBParameter[] dbparam = new DBParameter[0];
             string _error = string.Empty;
 
-            dbaccess.ExecuteNonQuery(dbParameters, ref dbparam, true, _errMsg, ref _error);
+            dbaccess.ExecuteNonQuery(dbParameters, ref dbparam, true, query, ref _error);
         }
 
-        public void AddDataTC(List<V_DataCollection> _allKeysAndData, Dictionary<string, object> item, string _currentPeriodStart, string _currentPeriodEnd, string start_baru, string end_baru)
+        public void AddDataTC(List<V_DataCollection> _allKeysAndData, Dictionary<string, object> item, string _currentPeriodStart, string _currentPeriodEnd, string new_start, string new_end)
         {
             SolreraMessage solreraMessage = new SolreraMessage();
             try
@@ -67,11 +67,11 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     var value = data.Value;
                     if (data.Key == _currentPeriodStart)
                     {
-                        value = start_baru;
+                        value = new_start;
                     }
                     else if (data.Key == _currentPeriodEnd)
                     {
-                        value = end_baru;
+                        value = new_end;
                     }
                     newDict.Add(new V_DataCollection() { Key = data.Key, Value = value });
                 }

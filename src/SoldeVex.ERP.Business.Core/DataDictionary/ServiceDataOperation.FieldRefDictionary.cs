@@ -52,7 +52,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 sb.Append(" WHERE instance=@instance AND package_name=@package_name AND  status=@status");
                 DBParameter[] parms = new DBParameter[] { new DBParameter() { ParameterName = "@instance", DbType=DbType.String, Value =InstanceID},
                             new DBParameter() { ParameterName = "@package_name", DbType = DbType.String, Value = package_name },
-                           new DBParameter() {ParameterName = "@status", DbType = DbType.String, Value = status.ToString()}};
+                           new DBParameter() {ParameterName = "@status", DbType = DbType.String, Value = status}};
                 DBParameter[] outputParameter = new DBParameter[] { };
                 var reader = dbaccess.ExecuteReader(parms, ref outputParameter, false, sb.ToString(), ref _errMsg);
                 using (reader)

@@ -47,31 +47,29 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 can_delete = 1;
 
 
-                var pesan_reactivation_aktif = allDataforUpdate.Where(a => Convert.ToString(a[_currentPeriodEnd]) == _sdt_min1).FirstOrDefault();
-                if (pesan_reactivation_aktif != null)
+                var previousPeriod = allDataforUpdate.Where(a => Convert.ToString(a[_currentPeriodEnd]) == _sdt_min1).FirstOrDefault();
+                if (previousPeriod != null)
                 {
-                    var seq = Convert.ToInt32(pesan_reactivation_aktif[_currentPeriodStart]);
-                    var start = Convert.ToInt32(pesan_reactivation_aktif[_currentPeriodEnd]);
+                    var itemStart = Convert.ToInt32(previousPeriod[_currentPeriodStart]);
+                    var itemEnd = Convert.ToInt32(previousPeriod[_currentPeriodEnd]);
 
                     string newEndDate = dateTimeConverter.DateTimeToSAPDate(currentEndDate).ToString();
-                    string newSequence = seq.ToString();
+                    string newStartDate = itemStart.ToString();
 
-                    UpdateDataTC(_keyList.ToList(), pesan_reactivation_aktif, _currentPeriodStart, _currentPeriodEnd, newSequence, newEndDate, _allDateList.ToList());
+                    UpdateDataTC(_keyList.ToList(), previousPeriod, _currentPeriodStart, _currentPeriodEnd, newStartDate, newEndDate, _allDateList.ToList());
                 }
                 else
                 {
-                    var hlmn_berangkat = allDataforUpdate.Where(a => Convert.ToString(a[_currentPeriodStart]) == _end_plus1).FirstOrDefault();
-                    if (hlmn_berangkat != null)
+                    var nextPeriod = allDataforUpdate.Where(a => Convert.ToString(a[_currentPeriodStart]) == _end_plus1).FirstOrDefault();
+                    if (nextPeriod != null)
                     {
-                        var seq = Convert.ToInt32(hlmn_berangkat[_currentPeriodStart]);
-                        var start = Convert.ToInt32(hlmn_berangkat[_currentPeriodEnd]);
-                    
-                        string yg = start.ToString();
+                        var itemStart = Convert.ToInt32(nextPeriod[_currentPeriodStart]);
+                        var itemEnd = Convert.ToInt32(nextPeriod[_currentPeriodEnd]);
 
-                        string newEndDate = yg;
-                        string newSequence = dateTimeConverter.DateTimeToSAPDate(currentStartDate).ToString();
+                        string newEndDate = itemEnd.ToString();
+                        string newStartDate = dateTimeConverter.DateTimeToSAPDate(currentStartDate).ToString();
 
-                        UpdateDataTC(_keyList.ToList(), hlmn_berangkat, _currentPeriodStart, _currentPeriodEnd, newSequence, newEndDate, _allDateList.ToList());
+                        UpdateDataTC(_keyList.ToList(), nextPeriod, _currentPeriodStart, _currentPeriodEnd, newStartDate, newEndDate, _allDateList.ToList());
                     }
 
                 }

@@ -49,9 +49,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
             var allExceptKeysAndData = data.SelectMany(d => StructurFields.Where(a => a.is_key != "Y"), (d, t) => new { d, t }).Where(a => a.d.Key == a.t.field_name).Select(a => a.d);
             
-            var allDataInOraclDB = getDataAllInTable(allKeysAndData.ToList(), currentPeriodStart, currentPeriodEnd , min_period_sequence_field);
+            var allDataInTable = getDataAllInTable(allKeysAndData.ToList(), currentPeriodStart, currentPeriodEnd , min_period_sequence_field);
 
-            var dataCompareStart = allDataInOraclDB.Where(a => getSequence(a, currentPeriodStart, currentPeriodEnd) == currentPeriodStart);
+            var dataCompareStart = allDataInTable.Where(a => getSequence(a, currentPeriodStart, currentPeriodEnd) == currentPeriodStart);
 
             #region start
 
@@ -60,9 +60,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             DateTime tmp_start = dateTimeConverter.SAPDateToDateTime(Convert.ToInt32(currentPeriodStart_value));
             DateTime tmp_end = dateTimeConverter.SAPDateToDateTime(Convert.ToInt32(currentPeriodEnd_value));
 
-            foreach (var i in dataCompareStart)
+            foreach (var item in dataCompareStart)
             {
-                var item = i;
 
                 int item_start = Convert.ToInt32(item[currentPeriodStart]);
                 int item_end = Convert.ToInt32(item[currentPeriodEnd]);
@@ -77,13 +76,13 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                             Where(a => a.x.Key == a.f.Key).
                             Select(a => new V_DataCollection { Key = a.x.Key, Value = a.x.Value }).ToList();
 
-                        DBParameter[] existString = new DBParameter[] { };
-                        string idInfo = string.Empty;
+                        DBParameter[] outParameters = new DBParameter[] { };
+                        string error = string.Empty;
 
-                        string queryString_ = string.Empty;
-                        DBParameter[] paraString = BuildDeleteQuery(inTheMiddle , ref queryString_).ToArray(); 
+                        string deleteQuery = string.Empty;
+                        DBParameter[] deleteParameters = BuildDeleteQuery(inTheMiddle , ref deleteQuery).ToArray(); 
 
-                        dbaccess.ExecuteNonQuery(paraString, ref existString, true, queryString_, ref idInfo);
+                        dbaccess.ExecuteNonQuery(deleteParameters, ref outParameters, true, deleteQuery, ref error);
                     }
                     else if(item_end > end) // jeżeli wprowadzona data jest od 20140101-20140201 natomiast w tabelce jest 20140101-20140101
                     {
@@ -125,11 +124,10 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
             #region end
 
-            var dataCompareEnd = allDataInOraclDB.Where(a => getSequence(a, currentPeriodStart, currentPeriodEnd) == currentPeriodEnd);
+            var dataCompareEnd = allDataInTable.Where(a => getSequence(a, currentPeriodStart, currentPeriodEnd) == currentPeriodEnd);
 
-            foreach (var i in dataCompareEnd)
+            foreach (var item in dataCompareEnd)
             {
-                var item = i; // for easier debug
 
                 int item_start = Convert.ToInt32(item[currentPeriodStart]);
                 int item_end = Convert.ToInt32(item[currentPeriodEnd]);
@@ -157,13 +155,13 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         Select(a => new V_DataCollection { Key = a.x.Key, Value = a.x.Value }).ToList();
 
 
-                        DBParameter[] existString = new DBParameter[] { };
-                        string idInfo = string.Empty;
+                        DBParameter[] outParameters = new DBParameter[] { };
+                        string error = string.Empty;
 
-                        string queryString_ = string.Empty;
-                        DBParameter[] paraString = BuildDeleteQuery(inTheMiddle, ref queryString_).ToArray(); 
+                        string deleteQuery = string.Empty;
+                        DBParameter[] deleteParameters = BuildDeleteQuery(inTheMiddle, ref deleteQuery).ToArray(); 
 
-                        dbaccess.ExecuteNonQuery(paraString, ref existString, true, queryString_, ref idInfo);
+                        dbaccess.ExecuteNonQuery(deleteParameters, ref outParameters, true, deleteQuery, ref error);
                     }
                     else if (item_end > end) // jeżeli wprowadzona data końcowa jest większa od tej z tabeli 
                     {
@@ -179,7 +177,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             if (tc == "N1")
             {
                 // szukamy, czy wcześniej nie zakończyliśmy poprzedniej sekwencji
-                var dataCompareLower = allDataInOraclDB.Where(a => Convert.ToInt32(a[Structure.period_end_date_field]) < Convert.ToInt32(currentPeriodStart_value)).OrderByDescending(a => a[Structure.period_end_date_field]).FirstOrDefault();
+                var dataCompareLower = allDataInTable.Where(a => Convert.ToInt32(a[Structure.period_end_date_field]) < Convert.ToInt32(currentPeriodStart_value)).OrderByDescending(a => a[Structure.period_end_date_field]).FirstOrDefault();
 
                 if (dataCompareLower != null && dataCompareLower.Count() > 0)
                 {
@@ -195,13 +193,13 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     {
 
                         var item_start_updated = item_start.ToString();
-                        var item_start_updated_ = dateTimeConverter.DateTimeToSAPDate(tmp_start.AddDays(-1)).ToString(); // 20140101-1
-                        this.UpdateDataTC(allKeysAndData.ToList(), dataCompareLower,currentPeriodStart, currentPeriodEnd, item_start_updated, item_start_updated_ , allExceptKeysAndData.ToList());
+                        var tcItem_start_minus_1 = dateTimeConverter.DateTimeToSAPDate(tmp_start.AddDays(-1)).ToString(); // 20140101-1
+                        this.UpdateDataTC(allKeysAndData.ToList(), dataCompareLower,currentPeriodStart, currentPeriodEnd, item_start_updated, tcItem_start_minus_1 , allExceptKeysAndData.ToList());
                     }
                 }
 
                 // szukaniem, czy będzie ciągłość z kolejną datą
-                var dataCompareHigher = allDataInOraclDB.Where(a => Convert.ToInt32(a[currentPeriodStart]) > Convert.ToInt32(currentPeriodEnd_value)).OrderBy(a => a[currentPeriodStart]).FirstOrDefault(); // 30190101-20251231
+                var dataCompareHigher = allDataInTable.Where(a => Convert.ToInt32(a[currentPeriodStart]) > Convert.ToInt32(currentPeriodEnd_value)).OrderBy(a => a[currentPeriodStart]).FirstOrDefault(); // 30190101-20251231
                 if (dataCompareHigher != null && dataCompareHigher.Count() > 0)
                 {
                     int item_start = Convert.ToInt32(dataCompareHigher[currentPeriodStart]);
@@ -215,11 +213,11 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     }
                     else // jest przerwa w czasie, należy przeciągnąć datę końcową
                     {
-                        string item_start_updated_ =  dateTimeConverter.DateTimeToSAPDate(tmp_item_start.AddDays(-1)).ToString(); // 20140101-1
+                        string item_start_minus_1 =  dateTimeConverter.DateTimeToSAPDate(tmp_item_start.AddDays(-1)).ToString(); // 20140101-1
                         var periodEndData = data.FirstOrDefault(x => x.Key == Structure.period_end_date_field);
                         if(periodEndData != null)
                         {
-                            periodEndData.Value = item_start_updated_ ; // przepisujemy wprowadzoną datę
+                            periodEndData.Value = item_start_minus_1 ; // przepisujemy wprowadzoną datę
                         }
                     }
                 }

@@ -23,10 +23,10 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
             var _currentPeriodStart = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_start_date_field).Key;
             var _currentPeriodEnd = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_end_date_field).Key;
-            var _ = Structure.period_sequence_field;
+            var periodSequenceField = Structure.period_sequence_field;
 
             string _currentPeriodSequence = "";
-            if (_ != "" && _ != null) _currentPeriodSequence = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_sequence_field).Key;
+            if (periodSequenceField != "" && periodSequenceField != null) _currentPeriodSequence = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_sequence_field).Key;
             var _currentPeriodStart_value = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_start_date_field).Value;
             var _currentPeriodEnd_value = dataUpdated.SingleOrDefault(a => a.Key == Structure.period_end_date_field).Value;
             newPeriodStart = Convert.ToInt32(_currentPeriodStart_value);
@@ -66,9 +66,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                       
                         DBParameter[] outParameters = new DBParameter[] { };
                         String outError = string.Empty;
-                        string error = string.Empty;
-                        var queryStatements = BuildDeleteQuery(keytextdelete, ref error).ToArray();
-                        dbaccess.ExecuteNonQuery(queryStatements, ref outParameters, true, error, ref outError);
+                        string deleteQuery = string.Empty;
+                        var deleteParameters = BuildDeleteQuery(keytextdelete, ref deleteQuery).ToArray();
+                        dbaccess.ExecuteNonQuery(deleteParameters, ref outParameters, true, deleteQuery, ref outError);
                     }
                     //Case 3:
                     if (DataEndValue > CurrentEndValue)
@@ -77,9 +77,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                         var CurrentEndDateTime_ = dateTimeConverter.DateTimeToSAPDate(CurrentEndDateTime.AddDays(1)).ToString();
 
-                        var _tempDataEndValue_value = DataEndValue_value;
                         //Let the existing period start one day after the current end.
-                        UpdateDataTC(_allKeysAndData.ToList(), _item, _currentPeriodStart, _currentPeriodEnd, CurrentEndDateTime_, _tempDataEndValue_value, _allData.ToList());
+                        UpdateDataTC(_allKeysAndData.ToList(), _item, _currentPeriodStart, _currentPeriodEnd, CurrentEndDateTime_, DataEndValue_value, _allData.ToList());
 
                     }
                 }
@@ -109,8 +108,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         //Add new row with the remaining diference;
                         DateTime end = CurrentEndDateTime.AddDays(1);
                         var CurrentEndDateTime_ = dateTimeConverter.DateTimeToSAPDate(end).ToString();
-                        var tempDataEndValue_value = ItemDataEndValue;
-                        AddDataTC(_allKeysAndData.ToList(), _item, _currentPeriodStart, _currentPeriodEnd, CurrentEndDateTime_, tempDataEndValue_value);
+                        AddDataTC(_allKeysAndData.ToList(), _item, _currentPeriodStart, _currentPeriodEnd, CurrentEndDateTime_, ItemDataEndValue);
 
                     }   
                 }
@@ -149,9 +147,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                                }).ToList();
                         DBParameter[] outParameters = new DBParameter[] { };
                         String outError = string.Empty;
-                        string error = string.Empty;
-                        var queryStatements = BuildDeleteQuery(keytextdelete, ref error).ToArray();
-                        dbaccess.ExecuteNonQuery(queryStatements, ref outParameters, true, error, ref outError);
+                        string deleteQuery = string.Empty;
+                        var deleteParameters = BuildDeleteQuery(keytextdelete, ref deleteQuery).ToArray();
+                        dbaccess.ExecuteNonQuery(deleteParameters, ref outParameters, true, deleteQuery, ref outError);
 
 
 
@@ -177,26 +175,26 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 var StartValue = Convert.ToInt32(Min_filteredData[_currentPeriodStart]);
                 var EndValue = Convert.ToInt32(Min_filteredData[_currentPeriodEnd]);
 
-                var DataStartDateTime = dateTimeConverter.SAPDateToDateTime(Convert.ToInt32(EndValue));
-                if (DataStartDateTime.AddDays(1) == CurrentStartDateTime)
+                var DataEndDateTime = dateTimeConverter.SAPDateToDateTime(EndValue);
+                if (DataEndDateTime.AddDays(1) == CurrentStartDateTime)
                 {
                     //adjacent dates. No action needed.
                 }
                 else
                 {
-                    var CurrentStartDateTime_ = StartValue.ToString();
-                    var DataEndValue_value = dateTimeConverter.DateTimeToSAPDate(CurrentStartDateTime.AddDays(-1)).ToString();
-                    UpdateDataTC(_allKeysAndData.ToList(), Min_filteredData, _currentPeriodStart, _currentPeriodEnd, CurrentStartDateTime_, DataEndValue_value, _allData.ToList());
+                    var _ItemDataStartValue = StartValue.ToString();
+                    var CurrentStartDateTime_ = dateTimeConverter.DateTimeToSAPDate(CurrentStartDateTime.AddDays(-1)).ToString();
+                    UpdateDataTC(_allKeysAndData.ToList(), Min_filteredData, _currentPeriodStart, _currentPeriodEnd, _ItemDataStartValue, CurrentStartDateTime_, _allData.ToList());
                 }
             }
             //Check for max record
             var Max_alldata = allData.Where(d => ismixdate(d, _currentPeriodStart, _currentPeriodEnd, _currentPeriodSequence)).OrderBy(d => d[_currentPeriodStart]).FirstOrDefault();
-            if (Max_alldata != null && Max_alldata.AsEnumerable().Cast<dynamic>().Count() > 0)
+            if (Max_alldata != null && Max_alldata.Count() > 0)
             {
                 var StartValue = Convert.ToInt32(Max_alldata[_currentPeriodStart]);
                 var EndValue = Convert.ToInt32(Max_alldata[_currentPeriodEnd]);
 
-                var DataStartDateTime = dateTimeConverter.SAPDateToDateTime(Convert.ToInt32(StartValue));
+                var DataStartDateTime = dateTimeConverter.SAPDateToDateTime(StartValue);
                 if (DataStartDateTime.AddDays(-1) == CurrentEndDateTime)
                 {
                     //adjacent dates. No action needed.

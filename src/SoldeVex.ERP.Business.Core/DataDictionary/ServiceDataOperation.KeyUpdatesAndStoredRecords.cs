@@ -20,23 +20,19 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
         public List<SolreraMessage> ValidateKeyUpdates(List<List<V_DataCollection>> recordoriginal, List<List<V_DataCollection>> recordNew)
         {
             List<SolreraMessage> messages = new List<SolreraMessage>();
-            string originalKey = string.Empty;
-            string originalt = string.Empty;
-            string newKey = string.Empty;
-            string newInput = string.Empty;
             List<V_DataCollection> original = recordoriginal[0];
             List<V_DataCollection> New = recordNew[0];
 
             var _allFieldPK = StructurFields.Where(a => a.is_key == "Y");
-            var t1 = from t in original
+            var originalKeyFields = from t in original
                      from y in _allFieldPK
                      where t.Key == y.field_name
                      select y.field_name;
-            var t2 = from t in New
+            var newKeyFields = from t in New
                      from y in _allFieldPK
                      where t.Key == y.field_name
                      select y.field_name;
-            if (t1.Count() == 0)
+            if (originalKeyFields.Count() == 0)
             {
                 messages.Add(new SolreraMessage()
                 {
@@ -47,7 +43,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 }
                 );
             }
-            if (t2.Count() == 0)
+            if (newKeyFields.Count() == 0)
             {
                 messages.Add(new SolreraMessage()
                 {
@@ -87,7 +83,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 Value = e.d.Value
 
             }).ToArray();
-            DBParameter[] dadjus = new DBParameter[0];
+            DBParameter[] outParameters = new DBParameter[0];
             StringBuilder strSQL = new StringBuilder();
             string fn = string.Join(",", _allFields.Select(t => t.field_name));
             strSQL.Append("SELECT " + fn + " FROM [" + TableName + "]  ");
@@ -104,7 +100,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 }
             }
 
-            res = dbaccess.ExecuteToDictionary(dkeys, ref dadjus, true, strSQL.ToString(), ref sysMessage);
+            res = dbaccess.ExecuteToDictionary(dkeys, ref outParameters, true, strSQL.ToString(), ref sysMessage);
             return res;
         }
 
@@ -133,7 +129,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 Value = e.d.Value
 
             }).ToArray();
-            DBParameter[] dadjus = new DBParameter[0];
+            DBParameter[] outParameters = new DBParameter[0];
             StringBuilder strSQL = new StringBuilder();
             string fn = string.Join(",", _allFields.Select(t => t.field_name));
             strSQL.Append("SELECT " + fn + " FROM [" + TableName + "]  ");
@@ -164,7 +160,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             strSQL.Append(" )");
 
 
-            res = dbaccess.ExecuteToDictionary(dkeys, ref dadjus, true, strSQL.ToString(), ref sysMessage);
+            res = dbaccess.ExecuteToDictionary(dkeys, ref outParameters, true, strSQL.ToString(), ref sysMessage);
             return res;
         }
 
@@ -193,7 +189,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 Value = e.d.Value
 
             }).ToArray();
-            DBParameter[] dadjus = new DBParameter[0];
+            DBParameter[] outParameters = new DBParameter[0];
             StringBuilder strSQL = new StringBuilder();
             string fn = string.Join(",", _allFields.Select(t => t.field_name));
             strSQL.Append("SELECT " + fn + " FROM [" + TableName + "]  ");
@@ -222,7 +218,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 }
             }
             strSQL.Append(" )");
-            res = dbaccess.ExecuteToDictionary(dkeys, ref dadjus, true, strSQL.ToString(), ref sysMessage);
+            res = dbaccess.ExecuteToDictionary(dkeys, ref outParameters, true, strSQL.ToString(), ref sysMessage);
             return res;
         }
 

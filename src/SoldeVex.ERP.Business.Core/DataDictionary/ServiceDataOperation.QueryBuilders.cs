@@ -160,12 +160,12 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                               select new DBParameter(d.Key, dttype.GetClrType(f.field_type), d.Value));
             parameters.AddRange(resultData);
 
-            var resultKotoriginal = (from d in keyOriginal
+            var resultKeyOriginal = (from d in keyOriginal
                                      from f in allFields
                                      where (d.Key == f.field_name)
                                      select new DBParameter(d.Key + "_old", dttype.GetClrType(f.field_type), d.Value));
 
-            parameters.AddRange(resultKotoriginal);
+            parameters.AddRange(resultKeyOriginal);
 
             var resultKeyNew = (from d in newKey
                                 from f in allFields

@@ -48,10 +48,10 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             _Status = status;
             PackageName = packagename;
             structurField = new StructureField(InstanceID);
-            Structure = structurField.GetStructure(PackageName,TableName, _Status.ToString());
-            StructurFields = structurField.GetStructureFields(PackageName,TableName, _Status.ToString());
+            Structure = structurField.GetStructure(PackageName,TableName, _Status);
+            StructurFields = structurField.GetStructureFields(PackageName,TableName, _Status);
             fieldRef = new FieldRefDictionary(InstanceID);
-            FieldRefs = fieldRef.GetFieldRefs(PackageName,TableName, _Status.ToString());
+            FieldRefs = fieldRef.GetFieldRefs(PackageName,TableName, _Status);
             crypto = new SoldeVex.Core.Security.Cryptography.SolreraCryptography();
             FolderPlugin = folderPluginValidation;
             UserLogin = userlogin;
@@ -174,9 +174,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     int i = 0;
                     foreach (var key in missing)
                     {
-                        var strKey = key;
                         i++;
-                        sb.Append(strKey);
+                        sb.Append(key);
                         if (i < missing.Count())
                         {
                             sb.Append(",");
@@ -208,9 +207,8 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     int i = 0;
                     foreach (var key in missing)
                     {
-                        var strKey = key;
                         i++;
-                        sb.Append(strKey);
+                        sb.Append(key);
                         if (i < missing.Count())
                         {
                             sb.Append(",");
@@ -226,18 +224,16 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 var sequence = 0;
                 foreach (var lv_data in data)
                 {
-                    var condataCollection = lv_data;
-
                     var currentcolumName = string.Empty;
 
                     sequence++;
                     {
                         var i = 0;
-                        if(condataCollection.Count > sequence)
+                        if(lv_data.Count > sequence)
                         {
                             i = sequence -1;
                         }
-                        currentcolumName = condataCollection[i].Key;
+                        currentcolumName = lv_data[i].Key;
                     }
 
                     var cols = from x in columns
@@ -266,18 +262,16 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                 var sequence = 0;
                 foreach (var lv_data in data)
                 {
-                    var condataCollection = lv_data;
-
                     var currentcolumName = string.Empty;
 
                     sequence++;
                     {
                         var i = 0;
-                        if(condataCollection.Count > sequence)
+                        if(lv_data.Count > sequence)
                         {
                             i = sequence -1;
                         }
-                        currentcolumName = condataCollection[i].Key;
+                        currentcolumName = lv_data[i].Key;
                     }
 
                     var cols = from x in columns
@@ -355,7 +349,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         }
                    else
                       {
-                         if (value.GetType().Name.ToLower() == "string".ToLower())
+                         if (value.GetType().Name.ToLower() == "string")
                              {
                                    if (!String.IsNullOrWhiteSpace(field.default_value))
                                       {
@@ -406,7 +400,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                         #region Validation DateTime
                         if (String.IsNullOrWhiteSpace(field.val_table))
                         {
-                            if (field.data_type != "string" && field.data_type != "email" && field.data_type != "alphanumeric")
+                            if (field.data_type != DataTypeName.String && field.data_type != DataTypeName.Email && field.data_type != DataTypeName.AlphaNumeric)
                             {
                                 if (((object)dc.Value)?.GetType().Name.ToLower() == "datetime")    
                                 {
@@ -414,7 +408,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                                 else
                                 {
 
-                              if (field.data_type == "decimal")
+                              if (field.data_type == DataTypeName.Decimal)
                               {
                               }
                               else 
@@ -469,7 +463,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
                         if (!String.IsNullOrWhiteSpace(field.char_case))
                         {
-                            if (value != null && value.GetType().Name.ToLower() == "string".ToLower())
+                            if (value != null && value.GetType().Name.ToLower() == "string")
                             {
                                 if (!String.IsNullOrWhiteSpace(value.ToString()))
                                 {
@@ -520,8 +514,7 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             Assembly assembly = Assembly.LoadFrom(path);
             Type type = assembly.GetType(className);
             object obj = Activator.CreateInstance(type);
-            Type tm = obj.GetType();
-            MethodInfo method = tm.GetMethod(methodName);
+            MethodInfo method = type.GetMethod(methodName);
             object[] paramReflection = { param, actionType.ToString(), data };
             var result = (SolreraResult)method.Invoke(obj, paramReflection);
             return result;

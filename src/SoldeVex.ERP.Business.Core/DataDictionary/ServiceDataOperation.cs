@@ -11,15 +11,6 @@ using SoldeVex.Core.Util;
 using System.Web.Mvc;
 using SoldeVex.ERP.Data.Contract.Core;
 using System.Data.SqlClient;
-using System.Collections.Generic;
-using SoldeVex.ERP.Data.Access;
-using SoldeVex.Core.Security.Cryptography;
-
-using SoldeVex.Core.Utility;
-using SoldeVex.Core.Util;
-using System.Web.Mvc;
-using SoldeVex.ERP.Data.Contract.Core;
-using System.Data.SqlClient;
 
 namespace SoldeVex.ERP.Business.Core.DataDictionary
 {
@@ -38,23 +29,14 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
 
 
         #region Properties
-        public Data.Contract.Core.DataDictionary.V_Structure Structure;
+        public V_Structure Structure;
 
         public List<V_StructureField> StructurFields;
 
         protected List<V_FieldRefs> FieldRefs;
         #endregion
 
-        #region constructors
-
-
-
-
-
-
-
-        #endregion
-        SoldeVex.Core.Security.Cryptography.SolreraCryptography crypto;
+        SolreraCryptography crypto;
 
 
 
