@@ -23,8 +23,8 @@ namespace SoldeVex.ERP.Business.Core
 
             if (c_LoginConfig.BASE_LOGIN_TYPE == "2")
             {
-                LdapAuthentication x = new LdapAuthentication(database);
-                Authen = x.Login(userName, password);
+                LdapAuthentication ldapAuthentication = new LdapAuthentication(database);
+                Authen = ldapAuthentication.Login(userName, password);
                 
             }
             else
@@ -49,7 +49,7 @@ namespace SoldeVex.ERP.Business.Core
                 string sqlDbUser = "UPDATE [dbo].[base_sys_user] SET [numerrlogon] = [numerrlogon] + 1 WHERE user_id = @user_id ";
 
                 string sError1 = string.Empty;
-                var LValue22 = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDbUser, ref sError1);
+                database.ExecuteToDictionary(dbParam, ref dbOut, sqlDbUser, ref sError1);
 
 
                 DBParameter[] dbParam2 = new[]
@@ -65,8 +65,8 @@ namespace SoldeVex.ERP.Business.Core
 
                 string sqlDbUser2 = " SELECT [user_id],format_name,instance FROM base_sys_user  WITH(NOLOCK) WHERE [user_id] = @user_id AND numerrlogon >= ( SELECT TOP(1) param_value FROM dbo.base_param_application WHERE param_name = 'BASE_PWD_LOCK_NUM') ";
                 string sError2 = string.Empty;
-                var LValue23 = database.ExecuteToDictionary(dbParam2, ref dbOut2, sqlDbUser2, ref sError2);
-                if (LValue23.Count() > 0)
+                var usersOverLockLimit = database.ExecuteToDictionary(dbParam2, ref dbOut2, sqlDbUser2, ref sError2);
+                if (usersOverLockLimit.Count() > 0)
                 {
                     DBParameter[] dbParam3 = new[]
                         {
@@ -82,7 +82,7 @@ namespace SoldeVex.ERP.Business.Core
                     string sqlDbUser3 = "UPDATE [dbo].[base_sys_user] SET [locked] = '1' WHERE user_id = @user_id ";
 
                     string sError3 = string.Empty;
-                    var LValue24 = database.ExecuteToDictionary(dbParam3, ref dbOut3, sqlDbUser3, ref sError3);
+                    database.ExecuteToDictionary(dbParam3, ref dbOut3, sqlDbUser3, ref sError3);
 
                     // Log
                     string sLogUser = "INSERT INTO [dbo].[log_audit_login] ([landscape],[user_id],[emp_id],[ldap_id],[login_dt],[failed_status],[login_status],[err_message],[lock_status]) "
@@ -95,7 +95,7 @@ namespace SoldeVex.ERP.Business.Core
 
                     DBParameter[] dbOut4 = new DBParameter[] { };
                     string sError4 = string.Empty;
-                    var LValue44 = database.ExecuteToDictionary(dbParam4, ref dbOut4, sLogUser, ref sError4);
+                    database.ExecuteToDictionary(dbParam4, ref dbOut4, sLogUser, ref sError4);
 
                     throw new FaultException("User is Locked");
                 }
@@ -115,7 +115,7 @@ namespace SoldeVex.ERP.Business.Core
                 string sqlDbUser5 = "INSERT INTO [dbo].[log_audit_login] ([landscape],[user_id],[emp_id],[ldap_id],[login_dt],[failed_status],[login_status],[err_message],[lock_status]) "
                         + " VALUES ('100', @user_id, @user_id, @user_id, '', '1', 'E', 'Unknown username or password', '0') ";
                 string sError5 = string.Empty;
-                var LValue25 = database.ExecuteToDictionary(dbParam5, ref dbOut5, sqlDbUser5, ref sError5);
+                database.ExecuteToDictionary(dbParam5, ref dbOut5, sqlDbUser5, ref sError5);
 
                 throw new FaultException("Unknown username or password");
             }
@@ -138,7 +138,7 @@ namespace SoldeVex.ERP.Business.Core
 
                 string sqlDbUser = "SELECT [user_id],format_name,instance FROM base_sys_user  WITH(NOLOCK) WHERE user_id = @user_id AND [locked] = '1' ";
                 string sError = string.Empty;
-                var LValue = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDbUser, ref sError);
+                var lockedUsers = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDbUser, ref sError);
 
 
                 DBParameter[] dbParam2 = new[]
@@ -155,9 +155,9 @@ namespace SoldeVex.ERP.Business.Core
 
                 string sqlDbUser2 = "SELECT [user_id],format_name,instance FROM base_sys_user  WITH(NOLOCK) WHERE user_id = @user_id AND [approval] = '1' ";
                 string sError2 = string.Empty;
-                var LValue2 = database.ExecuteToDictionary(dbParam2, ref dbOut2, sqlDbUser2, ref sError2);
+                var usersAwaitingApproval = database.ExecuteToDictionary(dbParam2, ref dbOut2, sqlDbUser2, ref sError2);
 
-                if (LValue.Count() > 0)
+                if (lockedUsers.Count() > 0)
                 {
                     DBParameter[] dbParam3 = new[]
                         {
@@ -174,12 +174,12 @@ namespace SoldeVex.ERP.Business.Core
                     string sqlDbUser3 = "INSERT INTO [dbo].[log_audit_login] ([landscape],[user_id],[emp_id],[ldap_id],[login_dt],[failed_status],[login_status],[err_message],[lock_status]) "
                         + " VALUES ('100', @user_id, @user_id, @user_id, '', '1', 'E', 'User is Locked', '1') ";
                     string sError3 = string.Empty;
-                    var LValue3 = database.ExecuteToDictionary(dbParam3, ref dbOut3, sqlDbUser3, ref sError3);
+                    database.ExecuteToDictionary(dbParam3, ref dbOut3, sqlDbUser3, ref sError3);
 
                     throw new FaultException("User is Locked, Please Contact your HR Helpdesk");
                 }
 
-                if (LValue2.Count() > 0)
+                if (usersAwaitingApproval.Count() > 0)
                 {
                     DBParameter[] dbParam3 = new[]
                         {
@@ -196,7 +196,7 @@ namespace SoldeVex.ERP.Business.Core
                     string sqlDbUser3 = "INSERT INTO [dbo].[log_audit_login] ([landscape],[user_id],[emp_id],[ldap_id],[login_dt],[failed_status],[login_status],[err_message],[lock_status]) "
                         + " VALUES ('100', @user_id, @user_id, @user_id, '', '1', 'E', 'User need Approval', '1') ";
                     string sError3 = string.Empty;
-                    var LValue3 = database.ExecuteToDictionary(dbParam3, ref dbOut3, sqlDbUser3, ref sError3);
+                    database.ExecuteToDictionary(dbParam3, ref dbOut3, sqlDbUser3, ref sError3);
 
                     throw new FaultException("Users in the stage of the process of waiting for approval, Please Contact your HR Helpdesk");
                 }
@@ -235,7 +235,7 @@ namespace SoldeVex.ERP.Business.Core
                 string sqlDbUser1 = "UPDATE [dbo].[base_sys_user] SET [numerrlogon] = 0, [numerrlogon_locked] = 0 WHERE user_id = @user_id";
                 string sError1 = string.Empty;
                 database.ExecuteNonQuery(dbParam1, ref dbOut1, false, sqlDbUser1, ref sError1);
-                var LValue11 = database.ExecuteToDictionary(dbParam1, ref dbOut1, sqlDbUser1, ref sError1);
+                database.ExecuteToDictionary(dbParam1, ref dbOut1, sqlDbUser1, ref sError1);
                 
             }
 

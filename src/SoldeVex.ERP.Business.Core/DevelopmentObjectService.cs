@@ -165,7 +165,7 @@ namespace SoldeVex.ERP.Business.Core
                 _sCut.iconCls = o.iconCls;
                 _sCut.isFolder = o.leaf ? "0" : "1";
                 _sCut.par_menu_id = o.parent_menu_id;
-                _sCut.module = "program-" + o.controller_id.Replace(".", "-").Replace(".", "-").Replace(".", "-");
+                _sCut.module = "program-" + o.controller_id.Replace(".", "-");
                 _sCut.children = ConvertToShortcut(o.children);
 
                 _Short.Add(_sCut);
@@ -450,7 +450,6 @@ namespace SoldeVex.ERP.Business.Core
         }
         private List<V_SolreraERPMenus> GenerateMenuMassApproval(string instanceId, string userId, string menutype, string parent_id)
         {
-            int connt = 1;
             List<V_SolreraERPMenus> rootmenu = GetRootMenuMassApproval(instanceId, userId, menutype, parent_id);
             List<V_SolreraERPMenus> menu = new List<V_SolreraERPMenus>();
             foreach (V_SolreraERPMenus m in rootmenu)
@@ -460,7 +459,6 @@ namespace SoldeVex.ERP.Business.Core
                 {
                     menu.Add(m);
                 }
-                connt += 1;
             }
             return menu;
 
@@ -1101,20 +1099,20 @@ namespace SoldeVex.ERP.Business.Core
                         item.module = dr["module"] != DBNull.Value ? dr["module"].ToString() : string.Empty;
                         item.submodule = dr["submodule"] != DBNull.Value ? dr["submodule"].ToString() : string.Empty;
                         item.version = dr["version"] != DBNull.Value ? dr["version"].ToString() : string.Empty;
-                        string[] varsex = item.version.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-                        item.version_major = Convert.ToString(varsex[0]);
-                        item.version_minor = Convert.ToString(varsex[1]);
-                        item.version_revision = Convert.ToString(varsex[2]);
-                        item.version_build = Convert.ToString(varsex[3]);
+                        string[] versionParts = item.version.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                        item.version_major = versionParts[0];
+                        item.version_minor = versionParts[1];
+                        item.version_revision = versionParts[2];
+                        item.version_build = versionParts[3];
                         item.locked = dr["locked"] != DBNull.Value ? dr["locked"].ToString() : string.Empty;
                         item.view = dr["view"] != DBNull.Value ? dr["view"].ToString() : string.Empty;
                         item.code_dev = dr["code_dev"] != DBNull.Value ? dr["code_dev"].ToString() : string.Empty;
                         item.code_prod = dr["code_prod"] != DBNull.Value ? dr["code_prod"].ToString() : string.Empty;
                         item.description = dr["description"] != DBNull.Value ? dr["description"].ToString() : string.Empty;      
                         
-                        var var = GetRelationObjects(type, item.code_dev);
+                        var relations = GetRelationObjects(type, item.code_dev);
                         item.Relations = new List<V_ObjectSearch>();
-                        foreach(var obj in var)
+                        foreach(var obj in relations)
                         {
                             var _objName = obj.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries)[0];
                             var _obj = Get_Object(instanceid,_objName,obj,string.Empty);
@@ -1139,10 +1137,10 @@ namespace SoldeVex.ERP.Business.Core
             List<string> strings = new List<string>();
             if (type == "controller")
             {
-                string[] stories = GetStructureJson("stores", json);
+                string[] stores = GetStructureJson("stores", json);
                 string[] views = GetStructureJson("views", json);
 
-                strings.AddRange(stories);
+                strings.AddRange(stores);
                 strings.AddRange(views);
 
             }
@@ -1153,8 +1151,8 @@ namespace SoldeVex.ERP.Business.Core
             }
             else if (type == "view")
             {
-                string[] stories = GetStructureJson("store", json);
-                strings.AddRange(stories);
+                string[] stores = GetStructureJson("store", json);
+                strings.AddRange(stores);
             }
 
             return strings.ToArray();
@@ -2233,7 +2231,6 @@ namespace SoldeVex.ERP.Business.Core
 
         public void MassCopy(string currentInstance, string newinstance)
         {
-            servicedataOperation = new ServiceDataOperation();
             string currentbusinessId = "SoldeVex.ERP.Business.Core";
 
             string currentobjectname = "dev_object";
@@ -2247,11 +2244,11 @@ namespace SoldeVex.ERP.Business.Core
                 new DBParameter(){ DbType= System.Data.DbType.String, ParameterName="@instance", Value = currentInstance }
             };
 
-            DBParameter[] outputnol = new DBParameter[0];
+            DBParameter[] output = new DBParameter[0];
 
             string errMsg = string.Empty;
 
-            List<Dictionary<string, object>> records = this.dbaccess.ExecuteToDictionary(dbs, ref outputnol, "SELECT * FROM  dev_object WITH(NOLOCK) WHERE instance=@instance", ref errMsg);
+            List<Dictionary<string, object>> records = this.dbaccess.ExecuteToDictionary(dbs, ref output, "SELECT * FROM  dev_object WITH(NOLOCK) WHERE instance=@instance", ref errMsg);
 
             foreach (var r in records)
             {
@@ -2268,7 +2265,7 @@ namespace SoldeVex.ERP.Business.Core
                 listdata.Add(collection);
             }
 
-            SoldeVex.ERP.Data.Contract.Core.SolreraResult _validatorMessage = servicedataOperation.SaveChange(listdata, null, null, null, null, SequenceAction.Create_Update_Delete, false);
+            SolreraResult _validatorMessage = servicedataOperation.SaveChange(listdata, null, null, null, null, SequenceAction.Create_Update_Delete, false);
             if (_validatorMessage.messages.Count > 0)
                 throw new FaultException(string.Join("; ", _validatorMessage.messages.Select(m => m.text)));
 

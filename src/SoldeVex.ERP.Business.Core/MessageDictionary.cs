@@ -50,14 +50,14 @@ namespace SoldeVex.ERP.Business.Core
                     new DBParameter { ParameterName = "@message_code", DbType = DbType.String, Value = MessageID } 
                 };
 
-                DBParameter[] dbparamfinance = { };
+                DBParameter[] outParameters = { };
 
                 //UPDATE DATA IN MESSAGE
                 UpdateMessage(defaultType, systemtype, Message);
                 
        
                 IEnumerable<Dictionary<string, object>> resultDictionary =
-                    (List<Dictionary<string, object>>)dbaccess.ExecuteToDictionary(dbparam, ref dbparamfinance, sbQuery.ToString(), ref sqlerror);
+                    dbaccess.ExecuteToDictionary(dbparam, ref outParameters, sbQuery.ToString(), ref sqlerror);
 
                 if (resultDictionary != null && resultDictionary.Count() > 0)
                 {
@@ -134,10 +134,10 @@ namespace SoldeVex.ERP.Business.Core
                     new DBParameter { ParameterName = "@change_by", DbType = DbType.String, Value = UserLogin },
                     new DBParameter { ParameterName = "@change_at", DbType = DbType.DateTime, Value = DateTime.Now }};
 
-                DBParameter[] dbparamfinance = { };
+                DBParameter[] outParameters = { };
                 
 
-                dbaccess.ExecuteNonQuery(dbparam, ref dbparamfinance, false, sbQuery.ToString(), ref sqlerror);
+                dbaccess.ExecuteNonQuery(dbparam, ref outParameters, false, sbQuery.ToString(), ref sqlerror);
             }
             catch (Exception exception)
             {
@@ -206,9 +206,9 @@ namespace SoldeVex.ERP.Business.Core
                     new DBParameter { ParameterName = "@change_by", DbType = DbType.String, Value = UserLogin },
                     new DBParameter { ParameterName = "@change_at", DbType = DbType.DateTime, Value = DateTime.Now }};
 
-                DBParameter[] dbparamfinance = { };
+                DBParameter[] outParameters = { };
 
-                dbaccess.ExecuteNonQuery(dbparam, ref dbparamfinance, false, sbQuery.ToString(), ref sqlerror);
+                dbaccess.ExecuteNonQuery(dbparam, ref outParameters, false, sbQuery.ToString(), ref sqlerror);
             }
             catch (Exception exception)
             {

@@ -32,22 +32,22 @@ namespace SoldeVex.ERP.Business.Core
 
         private List<Dictionary<string, object>> GetDynamicController()
         {
-            List<Dictionary<string, object>> json_data = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             try
             {
-                string remote_error = string.Empty;
+                string error = string.Empty;
                 String sql_stmt = "SELECT * FROM base_sys_controller_registered WITH(NOLOCK)";
                 var lstDBParam = new DBParameter[] { };
-                var lstRemoteParam = new DBParameter[] { };
-                DataTable remote_data = new DataTable();
-                DbAccess remote_db = new DbAccess();
+                var outParameters = new DBParameter[] { };
+                DataTable table = new DataTable();
+                DbAccess database = new DbAccess();
 
-                remote_data = remote_db.ExecuteToDataTable(lstDBParam, ref lstRemoteParam, false, sql_stmt, ref remote_error);
-                var columns = remote_data.Columns.Cast<DataColumn>().ToArray();
+                table = database.ExecuteToDataTable(lstDBParam, ref outParameters, false, sql_stmt, ref error);
+                var columns = table.Columns.Cast<DataColumn>().ToArray();
 
-                json_data = remote_data.Rows.Cast<DataRow>()
+                rows = table.Rows.Cast<DataRow>()
                                 .Select(r => columns.ToDictionary(c => c.ColumnName, c => r[c])).ToList();
-                remote_data.Dispose();
+                table.Dispose();
 
             }
             catch (Exception ex)
@@ -57,7 +57,7 @@ namespace SoldeVex.ERP.Business.Core
                     Log.Error("Missing table 'base_sys_controller_registered'.");
                 }
             }
-            return json_data;
+            return rows;
         }
 
         public void RegisterDynamicController(ref UnityContainer container)
@@ -231,22 +231,22 @@ namespace SoldeVex.ERP.Business.Core
 
         private List<Dictionary<string, object>> GetRunningInvokeMethodWhenApplicationStart()
         {
-            List<Dictionary<string, object>> json_data = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             try
             {
-                string remote_error = string.Empty;
+                string error = string.Empty;
                 String sql_stmt = "SELECT * FROM base_sys_invoke_method_app_start WITH(NOLOCK) ORDER BY seq";
                 var lstDBParam = new DBParameter[] { };
-                var lstRemoteParam = new DBParameter[] { };
-                DataTable remote_data = new DataTable();
-                DbAccess remote_db = new DbAccess();
+                var outParameters = new DBParameter[] { };
+                DataTable table = new DataTable();
+                DbAccess database = new DbAccess();
 
-                remote_data = remote_db.ExecuteToDataTable(lstDBParam, ref lstRemoteParam, false, sql_stmt, ref remote_error);
-                var columns = remote_data.Columns.Cast<DataColumn>().ToArray();
+                table = database.ExecuteToDataTable(lstDBParam, ref outParameters, false, sql_stmt, ref error);
+                var columns = table.Columns.Cast<DataColumn>().ToArray();
 
-                json_data = remote_data.Rows.Cast<DataRow>()
+                rows = table.Rows.Cast<DataRow>()
                                 .Select(r => columns.ToDictionary(c => c.ColumnName, c => r[c])).ToList();
-                remote_data.Dispose();
+                table.Dispose();
 
             }
             catch (Exception ex)
@@ -256,7 +256,7 @@ namespace SoldeVex.ERP.Business.Core
                     Log.Error("Missing table 'base_sys_invoke_method_app_start'.");
                 }
             }
-            return json_data;
+            return rows;
         }
 
         public void RunningInvokeMethodWhenApplicationStart()

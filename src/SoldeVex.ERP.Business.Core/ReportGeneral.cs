@@ -48,13 +48,13 @@ namespace SoldeVex.ERP.Business.Core
 
                 string sqlDb = " SELECT report_param_name FROM base_cust_report_parameter  WITH(NOLOCK) WHERE report_id = @report_id AND report_param_parent = @report_param_parent ";
 
-                List<Dictionary<string, object>> LValue = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDb, ref err);
+                List<Dictionary<string, object>> rows = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDb, ref err);
 
                 if (string.IsNullOrWhiteSpace(err))
                 {
-                    if (LValue.Count() > 0)
+                    if (rows.Count() > 0)
                     {                      
-                        foreach (Dictionary<string, object> item in LValue)
+                        foreach (Dictionary<string, object> item in rows)
                         {
                             param_var.Add(item["report_param_name"].ToString());
                         }
@@ -90,15 +90,15 @@ namespace SoldeVex.ERP.Business.Core
 
                 string sqlDb = " SELECT * FROM base_cust_report_catalog  WITH(NOLOCK) WHERE report_id = @report_id ";
 
-                List<Dictionary<string, object>> LValue = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDb, ref err);
+                List<Dictionary<string, object>> rows = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDb, ref err);
 
                 if (string.IsNullOrWhiteSpace(err))
                 {
-                    if (LValue.Count() > 0)
+                    if (rows.Count() > 0)
                     {
-                        report_title = LValue.First()["report_title"].ToString();
-                        report_server_file = LValue.First()["report_server_file"].ToString();
-                        report_param_program = LValue.First()["report_param_program"].ToString();
+                        report_title = rows.First()["report_title"].ToString();
+                        report_server_file = rows.First()["report_server_file"].ToString();
+                        report_param_program = rows.First()["report_param_program"].ToString();
                     }
                     else
                     {
@@ -134,13 +134,13 @@ namespace SoldeVex.ERP.Business.Core
 
                 string sqlDb = " SELECT * FROM base_cust_report_parameter  WITH(NOLOCK) WHERE report_id = @report_id AND report_param_parent = @report_param_parent AND active <> @active ";
 
-                List<Dictionary<string, object>> LValue = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDb, ref err);
+                List<Dictionary<string, object>> rows = database.ExecuteToDictionary(dbParam, ref dbOut, sqlDb, ref err);
                 
                 if (string.IsNullOrWhiteSpace(err))
                 {
-                    if (LValue.Count() > 0)
+                    if (rows.Count() > 0)
                     {
-                        foreach (Dictionary<string, object> item in LValue)
+                        foreach (Dictionary<string, object> item in rows)
                         {
                             param_var.Add(item["report_param_name"].ToString());
                         }

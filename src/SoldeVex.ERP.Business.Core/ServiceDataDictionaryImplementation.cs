@@ -15,7 +15,7 @@ namespace SoldeVex.ERP.Business.Core
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single)]
     public class ServiceDataDictionaryImplementation : IServiceDataDictionary
     {
-        DataDictionary.ServiceDataOperation dataDicOperation;
+        ServiceDataOperation dataDicOperation;
         DbAccess dbaccess ;
         string language = "en";
         string status = "A";
@@ -77,7 +77,6 @@ namespace SoldeVex.ERP.Business.Core
         {
             SolreraResult<V_GridData> result = new SolreraResult<V_GridData>();
             V_GridData vGridData = new V_GridData();
-            string dt = DateTime.Now.ToString("yyyyMMdd");
             string msg = string.Empty;
             try
             {
@@ -99,7 +98,7 @@ namespace SoldeVex.ERP.Business.Core
                     start_date = x["start_date"].ToString()
                 }).ToList();
 
-                result.data = list.ToList();
+                result.data = list;
                 result.success = true;
             }
             catch (Exception exc)

@@ -43,9 +43,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     new DBParameter {ParameterName = "@status", DbType = DbType.String , Value = status}
                 };
 
-                DBParameter[] dbparamfinance = { };
+                DBParameter[] outParameters = { };
 
-                IDataReader result = dbaccess.ExecuteReader(dbparam, ref dbparamfinance, false, sbQuery.ToString(), ref sqlerror);
+                IDataReader result = dbaccess.ExecuteReader(dbparam, ref outParameters, false, sbQuery.ToString(), ref sqlerror);
 
                 try
                 {
@@ -129,9 +129,9 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
                     new DBParameter {ParameterName = "@status", DbType = DbType.String , Value = status}
                 };
 
-                DBParameter[] dbparamfinance = { };
+                DBParameter[] outParameters = { };
 
-                IDataReader result = dbaccess.ExecuteReader(dbparam, ref dbparamfinance, false, sbQuery.ToString(), ref sqlerror);
+                IDataReader result = dbaccess.ExecuteReader(dbparam, ref outParameters, false, sbQuery.ToString(), ref sqlerror);
 
                 try
                 {

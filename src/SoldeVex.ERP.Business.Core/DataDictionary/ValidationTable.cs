@@ -38,14 +38,12 @@ namespace SoldeVex.ERP.Business.Core.DataDictionary
             string errQuery = string.Empty;
             object result = null;
 
-            DBParameter[] inputQuery = parameters;
-
             DBParameter[] param = new DBParameter[]
             {
                 
             };
 
-            result = dbaccess.ExecuteScalar(inputQuery, ref param, false, this.Query.ToString(), ref errQuery);
+            result = dbaccess.ExecuteScalar(parameters, ref param, false, this.Query.ToString(), ref errQuery);
 
 
             return result;
